@@ -272,7 +272,7 @@ internal sealed class FortniteChestFlow : MonoBehaviour
             // 0 at uv.y ≤ 0.03 and 1 at ≥ 0.65, so the base stays pinned while the top sways.
             float raise = Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(.03f, .65f, authoredUV[i].y));
             float wave = authoredUV[i].x * 10f + authoredUV[i].y * 13f - Time.time * 1.3f;
-            Vector3 motion = new(
+            Vector3 motion = new Vector3(
                 Mathf.Sin(wave * .7f) * .004f,
                 Mathf.Sin(wave) * .008f,
                 Mathf.Cos(wave) * .005f) * raise;
@@ -293,7 +293,7 @@ internal sealed class FortniteChestFlow : MonoBehaviour
             // turning with it.
             Vector3 laggedOffset = pastRotation * new Vector3(frontTax.x, frontTax.y * (1f - rimExtent), frontTax.z) + Vector3.up * (frontTax.y * rimExtent);
             float noiseTime = Time.time * .65f;
-            Vector3 noise = new(
+            Vector3 noise = new Vector3(
                 Mathf.PerlinNoise(authoredUV[i].x * 3f + noiseTime, authoredUV[i].y * 3f) - .5f,
                 Mathf.PerlinNoise(authoredUV[i].x * 3f, authoredUV[i].y * 3f + noiseTime) - .5f,
                 Mathf.PerlinNoise(authoredUV[i].x * 3f - noiseTime, authoredUV[i].y * 3f + 2f) - .5f) * ((.012f + rimTax * .04f) * raise);

@@ -1,0 +1,11 @@
+// Stand-in for the game's EnemyShadowHalloween: the shadow enemy's Halloween decoration.
+using System.Runtime.CompilerServices;
+using UnityEngine;
+
+public partial class EnemyShadowHalloween : MonoBehaviour
+{
+    public GameObject decoration;
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    void Awake() { if (decoration) decoration.SetActive(GameManager.instance && GameManager.instance.currentGameEvent == GameManager.GameEvents.Halloween); }
+}

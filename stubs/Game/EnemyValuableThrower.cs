@@ -1,0 +1,9 @@
+// Stand-in for the game's EnemyValuableThrower: the Rugrat controller, its state and carry anchor.
+using UnityEngine;
+
+public partial class EnemyValuableThrower : MonoBehaviour
+{
+    public enum State { Disabled, Idle, Acquire, PickupStart, PickupIdle, ItemPointMove, ThrownItemWait }
+    public State currentState = State.Idle;
+    public Transform pickupTarget;
+}

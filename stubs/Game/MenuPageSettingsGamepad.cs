@@ -1,0 +1,4 @@
+// Stand-in for the game's MenuPageSettingsGamepad: marks the gamepad settings page.
+using UnityEngine;
+
+public partial class MenuPageSettingsGamepad : MonoBehaviour { }

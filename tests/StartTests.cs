@@ -1,0 +1,56 @@
+// J1 the plug-in starts, J2 live settings and F6 reload.
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using HarmonyLib;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace BribeZa.Tests;
+
+public class StartTests
+{
+    [Fact]
+    public void LoaderStartsThePluginWithEveryEntryPatchAndAsset()
+    {
+        using var game = new Game();
+        string[] lines = File.ReadAllLines(game.ConfigFile);
+        Assert.Equal(23, lines.Count(line => line.Contains(" = ") && !line.StartsWith("#")));
+        Assert.Contains("SoundEffects = true", lines);
+        Assert.Contains("Diagnostics = false", lines);
+        Assert.Contains("RunAudioProbe = false", lines);
+
+        var patched = Harmony.GetAllPatchedMethods().Select(Harmony.GetPatchInfo)
+            .SelectMany(info => info.Prefixes.Concat(info.Postfixes).Concat(info.Transpilers).Concat(info.Finalizers))
+            .Where(patch => patch.owner == Plugin.Id).Select(patch => patch.PatchMethod.DeclaringType).ToHashSet();
+        var patchClasses = typeof(Plugin).Assembly.GetTypes().Where(type => type.GetCustomAttributes<HarmonyPatch>(false).Any()).ToList();
+        Assert.NotEmpty(patchClasses);
+        Assert.All(patchClasses, type => Assert.Contains(type, patched));
+
+        int rules = JObject.Parse(File.ReadAllText(Path.Combine(GameHost.RepositoryRoot, "assets", "sound-map.json")))["Rules"].Count();
+        Assert.True(game.Logged($"Assets ready: {rules} sound rules"), string.Join("\n", game.Log));
+    }
+
+    [Fact]
+    public void MissingSoundMapWarnsAndTheStartCompletes()
+    {
+        using var game = new Game(folder => File.Delete(Path.Combine(folder, "sound-map.json")));
+        Assert.True(game.Logged("Sound map unavailable"));
+        Assert.True(game.Logged("Assets ready: 0 sound rules"));
+    }
+
+    [Fact]
+    public void F6ReloadsTheEditedFileAndReportsAMalformedOne()
+    {
+        using var game = new Game();
+        File.WriteAllText(game.ConfigFile, File.ReadAllText(game.ConfigFile).Replace("Logo = true", "Logo = false"));
+        game.Press(KeyCode.F6);
+        Assert.False(Plugin.Instance.Logo.Value);
+        Assert.True(game.Logged("Reloaded settings"));
+
+        File.WriteAllText(game.ConfigFile, "[Features]\nthis line has no value\n");
+        game.Press(KeyCode.F6);
+        Assert.True(game.Logged("Settings reload failed"));
+    }
+}
