@@ -77,6 +77,7 @@ public static partial class GameWorld
         prefab.AddComponent<PhysGrabObjectImpactDetector>();
         prefab.AddComponent<ValuableObject>().audioPreset = PhysAudioPreset(kind.Audio);
         if (prefabName == "Valuable Manor Clown") AddClownTrap(prefab, obj);
+        if (prefabName == "Valuable Arctic Phone") prefab.AddComponent<ValuablePhone>();
         if (prefabName == "Valuable Wizard Cauldron Box") prefab.AddComponent<ValuableCauldronBox>().box = obj.Find("Mesh (Box)").gameObject;
         valuablePrefabs[prefabName] = prefab;
         return prefab;

@@ -61,6 +61,7 @@ public partial class LevelGenerator : MonoBehaviour
         {
             GameObject enemy = Instantiate(prefab, position, Quaternion.identity);
             enemy.transform.SetParent(EnemyParent.transform, true);
+            enemy.SetActive(true);
             EnemyDirector.instance.enemiesSpawned.AddRange(enemy.GetComponentsInChildren<EnemyParent>(true));
         }
     }
