@@ -43,7 +43,9 @@ public class LaserTests
         Assert.True(first.maxColorComponent > 1f);
         Assert.Equal(first, Block(lines[1]).GetColor("_Color"));
         Assert.True(Block(beamer.laser.hitTransform.GetComponentInChildren<MeshRenderer>(true), 0).HasColor("_Color"));
-        Assert.NotSame(ownGlow, torso.GetTexture("_EmissionTexture"));
+        var grey = ((Texture2D)torso.GetTexture("_EmissionTexture")).GetPixels();
+        Assert.All(grey, c => Assert.True(c.r == c.g && c.g == c.b));
+        Assert.Contains(grey, c => c.r > 0.8f);
         var charge = torso.GetColor("_EmissionColor");
         Assert.True(charge.maxColorComponent > 0.5f);
         Assert.True(HueGap(Hue(charge), Hue(first)) < 0.02f);
@@ -140,7 +142,7 @@ public class LaserTests
         game.Frames(75);
         AssertDarkBeam(gun.semiLaser, true);
         AssertDarkBeam(cart.semiLaser, true);
-        Assert.True(Near(NeonBlue * 0.6f, Block(body, 0).GetColor("_EmissionColor")));
+        Assert.True(Near(NeonBlue, Block(body, 0).GetColor("_EmissionColor")));
         Assert.NotSame(body.sharedMaterial.GetTexture("_MainTex"), Block(body, 0).GetTexture("_MainTex"));
         Assert.True(Near(NeonBlue, Block(hatch, 0).GetColor("_EmissionColor")));
         Assert.Equal(NeonBlue, meterLight.color);
@@ -155,5 +157,56 @@ public class LaserTests
         Assert.Equal(new Color(1f, 0.3f, 0.1f), meterLight.color);
         Assert.Equal(cannon.mainOnColor, cannon.mainLight.color);
         Assert.Same(attributes.icon, spot.currentEmoji);
+    }
+
+    [Fact]
+    public void BeamerOffKeepsOtherOverridesAndOnTintsAgain()
+    {
+        using var game = new Game();
+        var laser = GameWorld.SpawnBeamer(Vector3.zero).GetComponentInChildren<EnemyBeamer>(true).laser;
+        var line = BeamLines(laser)[0];
+        var hit = laser.hitTransform.GetComponentInChildren<MeshRenderer>(true);
+        var own = new MaterialPropertyBlock();
+        own.SetFloat("_Width", 0.3f);
+        line.SetPropertyBlock(own);
+        game.Frames(2);
+        Assert.True(Block(line).HasColor("_Color"));
+        Assert.Equal(0.3f, Block(line).GetFloat("_Width"));
+
+        Plugin.Instance.RainbowLaser.Value = false;
+        game.Frames(1);
+        Assert.False(Block(line).HasColor("_Color"));
+        Assert.Equal(0.3f, Block(line).GetFloat("_Width"));
+        Assert.True(Block(hit, 0).isEmpty);
+
+        Plugin.Instance.RainbowLaser.Value = true;
+        game.Frames(1);
+        Assert.True(Block(line).GetColor("_Color").maxColorComponent > 1f);
+        Assert.True(Block(hit, 0).HasColor("_Color"));
+    }
+
+    [Fact]
+    public void IconSwapTakesOnlyTheBlasterOwnIconAndFollowsTheSwitch()
+    {
+        using var game = new Game();
+        var attributes = GameWorld.SpawnPhotonBlaster(Vector3.zero).GetComponent<ItemAttributes>();
+        var spot = GameWorld.SpawnInventorySpot(attributes);
+        var blue = spot.currentEmoji;
+        Assert.NotSame(attributes.icon, blue);
+        spot.UpdateUI();
+        Assert.Same(blue, spot.currentEmoji);
+        var other = Sprite.Create(Texture2D.whiteTexture, new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f), 100f, 0, SpriteMeshType.FullRect, Vector4.zero);
+        spot.SetEmoji(other);
+        Assert.Same(other, spot.currentEmoji);
+        var plain = new GameObject("Item").AddComponent<ItemAttributes>();
+        plain.icon = attributes.icon;
+        Assert.Same(attributes.icon, GameWorld.SpawnInventorySpot(plain).currentEmoji);
+
+        Plugin.Instance.DarkFountainBeam.Value = false;
+        game.Frames(1);
+        Assert.Same(attributes.icon, spot.currentEmoji);
+        Plugin.Instance.DarkFountainBeam.Value = true;
+        game.Frames(1);
+        Assert.Same(blue, spot.currentEmoji);
     }
 }

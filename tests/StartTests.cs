@@ -41,6 +41,18 @@ public class StartTests
     }
 
     [Fact]
+    public void SettingASwitchRefreshesItsFeatureOnTheNextFrame()
+    {
+        using var game = new Game();
+        var tower = GameWorld.SpawnHalloweenTower(Vector3.zero);
+        game.Frames(1);
+        Assert.Equal("VBR/halloween_moon_approves.png", tower.approvedMoonTexture.name);
+        Plugin.Instance.MoonArt.Value = false;
+        game.Frames(1);
+        Assert.Equal("halloween_moon_approved", tower.approvedMoonTexture.name);
+    }
+
+    [Fact]
     public void F6ReloadsTheEditedFileAndReportsAMalformedOne()
     {
         using var game = new Game();

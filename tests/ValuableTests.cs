@@ -278,7 +278,7 @@ public class ValuableTests
     [Fact]
     public void ModelsAreFittedToTheGamesBoundsAndColliders()
     {
-        Vector3 size = new(2, 1, 4), centre = new(5, 5, 5);
+        Vector3 size = new(2, .1f, 4), centre = new(5, 5, 5);
         using var game = new Game(folder =>
         {
             foreach (string path in new[] { "arctic-laptop/laptop", "arctic-computer/computer", "arctic-phone/phone", "fortnite-chest/chest" })
@@ -300,8 +300,8 @@ public class ValuableTests
         collider.center = Vector3.up;
         chestPrefab.transform.Find("Object/Mesh").localPosition = new Vector3(0, .1f, 0);
         Bounds chest = Part<MeshFilter>(Spawn(game, Chest)).sharedMesh.bounds;
-        Near(new Vector3(.5f, .25f, 1), chest.size);
-        Near(new Vector3(0, .025f, 0), chest.center);
+        Near(new Vector3(.5f, .025f, 1), chest.size);
+        Near(new Vector3(0, .0125f - .1f, 0), chest.center);
 
         // The grass block (a unit cube) is stretched to the collider's box, its position and scale included.
         var hitbox = Part<BoxCollider>(GameWorld.ValuablePrefab(Box), "Object/Mesh (Box)/Semi Box Collider");

@@ -114,7 +114,6 @@ internal static class SoundPlayLoopPatch
         else if (source && source.isPlaying && Plugin.Instance.Catalog.IsOwned(source.clip))
             __state = SoundReplacement.Set(__instance, source.clip, Plugin.Instance.Catalog.ResolvePitch(original, __instance.Pitch), __instance.PitchRandom, __instance.Volume);
         else __state = SoundReplacement.Swap(__instance, original);
-        __state = SoundReplacement.Swap(__instance, original);
     }
 
     private static void Finalizer(Sound __instance, SoundReplacement.Saved __state) => SoundReplacement.Restore(__instance, __state);

@@ -8,6 +8,6 @@ public partial class DirtFinderCounter : MonoBehaviour
 
     private void Update()
     {
-        if (NumberText && GameDirector.instance) NumberText.text = "Players " + GameDirector.instance.PlayerList.Count;
+        if (NumberText && GameDirector.instance) NumberText.text = GameDirector.instance.PlayerList.Count.ToString();
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the game's EnemyHealth: health lowered by Hurt and raised by Heal or OnSpawn, with hurt and death events.
+// Stand-in for the game's EnemyHealth: health lowered by Hurt and raised by Heal or OnSpawn, with hurt and death events; death despawns the enemy.
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
@@ -46,6 +46,8 @@ public partial class EnemyHealth : MonoBehaviour
         dead = true;
         onDeathStart.Invoke();
         onDeath.Invoke();
+        var parent = GetComponentInParent<EnemyParent>();
+        if (parent) parent.Despawn();
     }
 
     public void Heal(int _healAmount)

@@ -1,4 +1,4 @@
-// Stand-in for the game's EnemyValuableThrowerAnim: the Rugrat visuals, animator states, particles and sounds.
+// Stand-in for the game's EnemyValuableThrowerAnim: the Rugrat visuals, animator states, their pickup and throw events, particles and sounds.
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
@@ -16,7 +16,8 @@ public partial class EnemyValuableThrowerAnim : MonoBehaviour
     private EnemyRigidbody physical;
     private string playing;
     private bool wasStunned;
-    private float stepTimer;
+    private float stepTimer, clipTime;
+    private int clip;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void Awake()
@@ -39,8 +40,8 @@ public partial class EnemyValuableThrowerAnim : MonoBehaviour
     private void OnDeath()
     {
         deathSound?.Play(transform.position);
-        if (particleBits) particleBits.Play();
-        if (particleDirectionalBits) particleDirectionalBits.Play();
+        foreach (var bits in new[] { particleBits, particleDirectionalBits })
+            if (bits) { bits.transform.position = transform.position; bits.Play(); }
     }
 
     private void Update()
@@ -50,6 +51,7 @@ public partial class EnemyValuableThrowerAnim : MonoBehaviour
         if (stunSound != null && (stunned || wasStunned)) stunSound.PlayLoop(stunned, 2f, 2f, 1f, 1f);
         if (wasStunned && !stunned) stunStopSound?.Play(transform.position);
         wasStunned = stunned;
+        if (animator && controller) AnimationEvents();
         if (!animator || !controller || !controller.isActiveAndEnabled) return;
         var moving = physical && new Vector2(physical.velocity.x, physical.velocity.z).magnitude > 0.2f;
         var state = stunned ? "Stun" : controller.currentState switch
@@ -62,5 +64,16 @@ public partial class EnemyValuableThrowerAnim : MonoBehaviour
         };
         if (state != playing) { playing = state; animator.Play(state, 0, 0f); }
         if (moving && (stepTimer -= Time.deltaTime) <= 0f) { stepTimer = 0.4f; footstepSound?.Play(transform.position); }
+    }
+
+    // The clips' events: pickup half a second into "Pickup Intro", the release 0.3 s into "Pickup Outro".
+    private void AnimationEvents()
+    {
+        var info = animator.GetCurrentAnimatorStateInfo(0);
+        if (info.shortNameHash != clip) { clip = info.shortNameHash; clipTime = 0f; }
+        float before = clipTime;
+        clipTime += Time.deltaTime;
+        if (info.IsName("Pickup Intro") && before < .5f && clipTime >= .5f) controller.PickupEvent();
+        if (info.IsName("Pickup Outro") && before < .3f && clipTime >= .3f) controller.ThrowEvent();
     }
 }

@@ -120,6 +120,15 @@ file static class EnemyKit
 
     static Sound Noise(string clip, AudioSource source = null) => new Sound { Sounds = new[] { AudioClip.Create(clip, 4410, 1, 44100, false) }, Source = source };
 
+    static SemiLaser BeamSounds(SemiLaser laser)
+    {
+        laser.soundLaserStart = Noise("item laser cannon shoot start");
+        laser.soundLaserStartGlobal = Noise("item laser cannon shoot start global");
+        laser.soundLaserStop = Noise("item laser cannon shoot stop");
+        laser.soundLaserStopGlobal = Noise("item laser cannon shoot stop global");
+        return laser;
+    }
+
     static GameObject Template(string name)
     {
         var root = new GameObject(name);
@@ -223,8 +232,8 @@ file static class EnemyKit
         var skin = Mat("Rugrat", new Color(0.8f, 0.6f, 0.5f));
         foreach (var name in new[] { "Body", "Head", "Jaw", "Eye L", "Eye R", "Arm L", "Arm R", "Hand L", "Hand R", "Leg L", "Leg R", "Foot L", "Foot R" })
             Part(mesh, name, skin);
-        anim.particleBits = Bits(visuals, "Particle Bits", skin);
-        anim.particleDirectionalBits = Bits(visuals, "Particle Directional Bits", skin);
+        anim.particleBits = Bits(root.transform, "Particle Bits", skin);
+        anim.particleDirectionalBits = Bits(root.transform, "Particle Directional Bits", skin);
         var voice = visuals.gameObject.AddComponent<AudioSource>();
         anim.footstepSound = Noise("enemy valuable thrower footstep");
         anim.footstepSmallSound = Noise("enemy valuable thrower footstep small");
@@ -275,14 +284,14 @@ file static class EnemyKit
         root.AddComponent<PhotonView>();
         root.AddComponent<ItemGun>();
         var attributes = root.AddComponent<ItemAttributes>();
-        var iconTexture = Tex("Photon Blaster icon", new Color(1f, 0.6f, 0.1f));
+        var iconTexture = Tex("Photon Blaster icon", new Color(1f, 0.75f, 0.1f));
         attributes.icon = Sprite.Create(iconTexture, new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f), 100f, 0, SpriteMeshType.FullRect, Vector4.zero);
         attributes.icon.name = "Photon Blaster";
         var gun = root.AddComponent<ItemGunLaser>();
-        var paint = Glow("Laser Gun", new Color(1f, 0.6f, 0.1f), "laser gun_DefaultMaterial_BaseColor", "laser gun_DefaultMaterial_Emissive");
+        var paint = Glow("Laser Gun", new Color(1f, 0.75f, 0.1f), "laser gun_DefaultMaterial_BaseColor", "laser gun_DefaultMaterial_Emissive");
         Part(Node(root.transform, "Mesh"), "Laser gun", paint);
         gun.muzzleTransform = Node(root.transform, "Muzzle", Vector3.forward * 0.5f);
-        gun.semiLaser = Laser(gun.muzzleTransform, Vector3.zero, new Color(1f, 0.3f, 0.1f));
+        gun.semiLaser = BeamSounds(Laser(gun.muzzleTransform, Vector3.zero, new Color(1f, 0.3f, 0.1f)));
         gun.muzzleFlashParticle = Particles(gun.muzzleTransform, "Muzzle Flash", Spark());
         gun.particleInitialCrack = Particles(gun.muzzleTransform, "Initial Crack", Inside());
         gun.particleBuildUp = Particles(gun.muzzleTransform, "Build Up", Inside());
@@ -315,7 +324,7 @@ file static class EnemyKit
         Part(meter, "Meter Mesh", meterPaint);
         Lamp(meter, "Meter Light", new Color(1f, 0.3f, 0.1f));
         laser.muzzleTransform = Node(root.transform, "Muzzle", Vector3.forward * 0.8f);
-        laser.semiLaser = Laser(laser.muzzleTransform, Vector3.zero, new Color(1f, 0.3f, 0.1f));
+        laser.semiLaser = BeamSounds(Laser(laser.muzzleTransform, Vector3.zero, new Color(1f, 0.3f, 0.1f)));
         laser.shootParticlesTransform = Node(laser.muzzleTransform, "Shoot Particles");
         Particles(laser.shootParticlesTransform, "Shoot Sparks", Spark());
         Particles(laser.shootParticlesTransform, "Shoot Inside", Inside());

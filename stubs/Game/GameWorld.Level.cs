@@ -157,7 +157,7 @@ public static partial class GameWorld
         GameObject go = Child(parent, "Extraction Point", position);
         GameObject screen = Child(go.transform, "Haul Goal Screen", new Vector3(0, 2, 0));
         GameObject bar = Child(go.transform, "Haul Bar", new Vector3(0, 1.5f, 0));
-        Cube(bar.transform, "Cube (14)", Vector3.zero, new Vector3(1, .1f, .1f));
+        Cube(bar.transform, "Cube (14)", Vector3.zero, new Vector3(1, .1f, .1f)).GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = "Haul Bar Fill", color = new Color(1f, .55f, 0f, .8f) };
         ExtractionPoint point = go.AddComponent<ExtractionPoint>();
         point.haulGoalScreen = screen.AddComponent<TextMeshPro>();
         point.haulBar = bar.transform;

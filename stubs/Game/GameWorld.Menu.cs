@@ -95,6 +95,10 @@ public static partial class GameWorld
         loadingRoot.gameObject.SetActive(false);
         loadingRoot.gameObject.AddComponent<LoadingUI>().levelNumberText = MText(loadingRoot, "Level Number", "LEVEL 1", MWhite);
         loadingRoot.gameObject.SetActive(true);
+        RectTransform spectate = MRect(hud, "Spectate List", 300f, 30f);
+        spectate.gameObject.SetActive(false);
+        spectate.gameObject.AddComponent<MenuSpectateList>().uiText = MText(spectate, "Spectate Text", "SPECTATING:", MWhite);
+        spectate.gameObject.SetActive(true);
     }
 
     static void BuildMainMenuPage(Transform parent)
@@ -173,6 +177,21 @@ public static partial class GameWorld
         RectTransform saveRoot = MRect(pageRect, "Save File", 300f, 30f);
         saveRoot.gameObject.AddComponent<MenuElementSaveFile>().saveFileHeader = MText(saveRoot, "Save File Header", "", MWhite);
         canvas.gameObject.SetActive(true);
+    }
+
+    public static MenuButton ShowColorPage()
+    {
+        RectTransform pageRect = MRect(MenuPageMain.instance.transform.parent, "Menu Page Color", 1280f, 720f);
+        pageRect.gameObject.SetActive(false);
+        pageRect.gameObject.AddComponent<MenuPage>().menuHeader = MText(pageRect, "Header", "COLOR", MWhite);
+        pageRect.gameObject.AddComponent<MenuPageColor>();
+        RectTransform swatch = MRect(pageRect, "Menu Button Color", 40f, 40f);
+        swatch.gameObject.AddComponent<MenuButtonColor>();
+        MenuButton button = swatch.gameObject.AddComponent<MenuButton>();
+        button.buttonText = MText(swatch, "Swatch", "#", MOrange);
+        button.colorNormal = MOrange;
+        pageRect.gameObject.SetActive(true);
+        return button;
     }
 
     public static MusicEnemySighting SpawnEnemySightingMusic()

@@ -1,7 +1,8 @@
-// Stand-in for the game's LevelGenerator: builds the current level's start room in a coroutine, spawns enemies.
+// Stand-in for the game's LevelGenerator: builds the current level's start room in a coroutine, bakes its navmesh, spawns enemies.
 using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
+using Unity.AI.Navigation;
 using UnityEngine;
 
 public partial class LevelGenerator : MonoBehaviour
@@ -19,6 +20,9 @@ public partial class LevelGenerator : MonoBehaviour
     {
         Generated = false;
         yield return StartRoomGeneration();
+        NavMeshSurface surface = LevelParent.AddComponent<NavMeshSurface>();
+        surface.collectObjects = CollectObjects.Children;
+        surface.BuildNavMesh();
         yield return null;
         GenerateDone();
     }

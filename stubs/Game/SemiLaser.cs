@@ -9,7 +9,7 @@ public partial class SemiLaser : MonoBehaviour
     public Transform hitTransform, shootTransform, graceTransform, hitParticlesTransform;
     public Light laserSpotLight;
     public float beamThickness = 0.5f;
-    public Sound soundLaserLoop;
+    public Sound soundLaserLoop, soundLaserStart, soundLaserStartGlobal, soundLaserStop, soundLaserStopGlobal;
     private Vector3 endPosition;
     private bool isHitting, isActive;
     private float activeTimer;
@@ -33,6 +33,7 @@ public partial class SemiLaser : MonoBehaviour
 
     public void LaserActive(Vector3 _startPosition, Vector3 _endPosition, bool _isHitting, float _width = 1f, float _range = 10f, float _damage = -1f)
     {
+        if (!isActive) { soundLaserStart?.Play(transform.position); soundLaserStartGlobal?.Play(transform.position); }
         isActive = true;
         isHitting = _isHitting;
         endPosition = _endPosition;
@@ -61,7 +62,12 @@ public partial class SemiLaser : MonoBehaviour
 
     private void Update()
     {
-        if (isActive && (activeTimer -= Time.deltaTime) <= 0f) Switch(false);
+        if (isActive && (activeTimer -= Time.deltaTime) <= 0f)
+        {
+            Switch(false);
+            soundLaserStop?.Play(transform.position);
+            soundLaserStopGlobal?.Play(transform.position);
+        }
         if (soundLaserLoop != null && soundLaserLoop.Source) soundLaserLoop.PlayLoop(isActive, 2f, 2f, 1f, 1f);
     }
 }

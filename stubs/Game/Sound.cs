@@ -8,7 +8,7 @@ public partial class Sound
     public AudioSource Source;
     public AudioManager.AudioType Type;
     public float Volume = 0.5f, VolumeRandom, Pitch = 1f, PitchRandom, SpatialBlend = 1f;
-    float loopVolume;
+    float loopVolume, loopRange;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public AudioSource Play(Vector3 position, float volumeMultiplier = 1f, float falloffMultiplier = 1f, float offscreenVolumeMultiplier = 1f, float offscreenFalloffMultiplier = 1f)
@@ -36,7 +36,7 @@ public partial class Sound
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void PlayLoop(bool playing, float fadeInSpeed = 1f, float fadeOutSpeed = 1f, float pitchMultiplier = 1f, float volumeMultiplier = 1f)
+    public void PlayLoop(bool playing, float fadeInSpeed = 1f, float fadeOutSpeed = 1f, float pitchMultiplier = 1f, float falloffMultiplier = 1f)
     {
         if (!Source) return;
         if (playing)
@@ -51,8 +51,10 @@ public partial class Sound
                 if (AudioManager.instance) Source.outputAudioMixerGroup = AudioManager.instance.Group(Type);
                 loopVolume = 0f;
                 Source.volume = 0f;
+                if (loopRange <= 0f) loopRange = Source.maxDistance;
                 Source.Play();
             }
+            Source.maxDistance = loopRange * falloffMultiplier;
             loopVolume = Mathf.MoveTowards(loopVolume, 1f, fadeInSpeed * Time.deltaTime);
         }
         else
@@ -61,6 +63,6 @@ public partial class Sound
             loopVolume = Mathf.MoveTowards(loopVolume, 0f, fadeOutSpeed * Time.deltaTime);
             if (loopVolume <= 0f) Source.Stop();
         }
-        Source.volume = Volume * volumeMultiplier * loopVolume;
+        Source.volume = Volume * loopVolume;
     }
 }

@@ -73,8 +73,16 @@ public partial class Texture2D : Texture
     public Color32[] GetPixels32() => Array.ConvertAll(px, c => (Color32)c);
     public void SetPixels32(Color32[] colors) => SetPixels(Array.ConvertAll(colors, c => (Color)c));
     public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { if (makeNoLongerReadable) isReadable = false; }
-    public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true) =>
-        SetPixels(destX, destY, (int)source.width, (int)source.height, new Color[(int)source.width * (int)source.height]);
+    public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
+    {
+        int w = (int)source.width, h = (int)source.height;
+        var rt = RenderTexture.active;
+        var c = new Color[w * h];
+        if (rt && rt.px != null)
+            for (int j = 0; j < h; j++) for (int i = 0; i < w; i++)
+                c[j * w + i] = rt.px[Math.Clamp((int)source.y + j, 0, rt.height - 1) * rt.width + Math.Clamp((int)source.x + i, 0, rt.width - 1)];
+        SetPixels(destX, destY, w, h, c);
+    }
 
     internal void SetRGBA(int w, int h, byte[] data)
     {
@@ -124,6 +132,7 @@ public static partial class ImageConversion
 public partial class RenderTexture : Texture
 {
     bool created;
+    internal Color[] px;
 
     public static RenderTexture active { get; set; }
     public int depth { get; set; }
@@ -169,7 +178,13 @@ public partial class Sprite : Object
 
 public static partial class Graphics
 {
-    public static void Blit(Texture source, RenderTexture dest) { }
+    public static void Blit(Texture source, RenderTexture dest)
+    {
+        if (!dest || source is not Texture2D t || t.width == 0 || t.height == 0) return;
+        dest.px = new Color[dest.width * dest.height];
+        for (int y = 0; y < dest.height; y++) for (int x = 0; x < dest.width; x++)
+            dest.px[y * dest.width + x] = t.GetPixel(x * t.width / dest.width, y * t.height / dest.height);
+    }
     public static void Blit(Texture source, RenderTexture dest, Vector2 scale, Vector2 offset) { }
     public static void Blit(Texture source, RenderTexture dest, Material mat, int pass = -1) { }
     public static void CopyTexture(Texture src, Texture dst) { if (src is Texture2D a && dst is Texture2D b) b.SetPixels(a.GetPixels()); }
