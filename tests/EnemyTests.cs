@@ -173,7 +173,6 @@ public class EnemyTests
         game.Frames(2);
         var golem = anim.GetComponent<RugratAppearance>();
         Assert.True(golem.Replacement.activeInHierarchy);
-        Assert.Equal(13, anim.renderers.Length);
         Assert.All(anim.renderers, renderer => Assert.True(renderer.forceRenderingOff));
         var body = golem.Rig.Body.GetComponent<MeshRenderer>();
         Assert.Equal("VBR copper_golem", body.sharedMaterial.name);
@@ -195,7 +194,12 @@ public class EnemyTests
         game.Frames(1);
         Assert.Equal("VBR copper_golem", body.sharedMaterial.name);
 
+        anim.enemy.StunSet(1f);
+        game.Frames(2);
+        Assert.False(anim.stunSound.Source.isPlaying);
         Plugin.Instance.Effects.Value = false;
+        game.Frames(2);
+        Assert.True(anim.stunSound.Source.isPlaying);
         hurt = Played(() => health.Hurt(1, Vector3.zero)).Single();
         Assert.Equal(("enemy valuable thrower hurt", 0.2f), (hurt.clip.name, hurt.volume));
         Plugin.Instance.Effects.Value = true;

@@ -1,4 +1,4 @@
-// J22 iPhone map device and Maps interface.
+// J22 iPhone map device and Maps interface (and the flashlight hidden while the phone is held).
 using System.Linq;
 using BribeZa.Visuals;
 using HarmonyLib;
@@ -13,10 +13,11 @@ public class MapTests
     static Renderer MapPart(string path) => Map.Instance.ActiveParent.transform.Find("Player/" + path).GetComponent<Renderer>();
     static string Counter(IPhoneMapScreen screen) => AccessTools.Field(typeof(IPhoneMapScreen), "counterLabel").GetValue(screen) as string;
 
-    static (Game game, MapToolController tool, IPhoneMapDevice device) Start()
+    static (Game game, MapToolController tool, IPhoneMapDevice device) Start(bool ledOff = false)
     {
         var game = new Game();
         var tool = GameWorld.GiveMapTool(PlayerAvatar.instance);
+        tool.ledMesh.enabled = !ledOff;
         game.Frames(2);
         return (game, tool, tool.GetComponent<IPhoneMapDevice>());
     }
@@ -112,7 +113,7 @@ public class MapTests
     [Fact]
     public void EachSwitchAloneAndBothOffBringTheNativeToolBack()
     {
-        var (game, tool, device) = Start();
+        var (game, tool, device) = Start(ledOff: true);
         using var _ = game;
         var natives = new Renderer[] { tool.MainUnitMesh, tool.DisplayMesh, tool.StickMesh, tool.ledMesh, tool.LocalShadowsParent.Find("main unit_1x1").GetComponent<Renderer>() };
         var phone = tool.DisplayMesh.transform.Find("VBR iPhone Map").gameObject;
@@ -123,7 +124,7 @@ public class MapTests
         void Expect(bool device, bool maps)
         {
             Assert.Equal(device, phone.activeSelf);
-            Assert.All(natives, r => Assert.Equal(!device, r.enabled));
+            Assert.All(natives, r => Assert.Equal(!device && r != tool.ledMesh, r.enabled));
             Assert.Equal(device ? Color.white : new Color(0.3f, 1f, 0.5f), light.color);
             Assert.Equal(!device && maps ? "VBR Maps on native device" : "Dirt Finder Map Display", tool.DisplayMesh.sharedMaterial.name);
             Assert.Equal((maps ? "VBR Maps " : "") + "Dirt Finder Map - Background", MapPart("Background").sharedMaterial.name);

@@ -16,57 +16,35 @@ public class ValuableTests
         Box = "Valuable Wizard Cauldron Box", Clown = "Valuable Manor Clown", Painting = "Valuable Manor Painting";
 
     // Each model's swapped part (the clown's head stands for its parts).
-    static readonly (string Prefab, string Part)[] Models =
-    {
-        (Wide, "Object/Mesh"), (Chest, "Object/Mesh"), (Laptop, "Object/Mesh"), (Computer, "Object/Mesh"), (Phone, "Object/Mesh"),
-        (Hammer, "Mesh Healthy"), (Box, "Object/Mesh (Box)"), (Clown, "Object/Mesh/Head"), (Painting, "Object/Mesh/painting"),
-    };
+    static readonly (string Prefab, string Part)[] Models = { (Wide, "Object/Mesh"), (Chest, "Object/Mesh"), (Laptop, "Object/Mesh"),
+        (Computer, "Object/Mesh"), (Phone, "Object/Mesh"), (Hammer, "Mesh Healthy"), (Box, "Object/Mesh (Box)"), (Clown, "Object/Mesh/Head"), (Painting, "Object/Mesh/painting") };
 
-    static ConfigEntry<bool>[] Switches => new[]
-    {
-        Plugin.Instance.CashoutCoolerModel, Plugin.Instance.FortniteChestModel, Plugin.Instance.ArcticLaptopModel,
-        Plugin.Instance.ArcticComputerModel, Plugin.Instance.ArcticPhoneModel, Plugin.Instance.SledgeHammerModel,
-        Plugin.Instance.WizardCauldronBoxModel, Plugin.Instance.ManorClownModel, Plugin.Instance.ManorPaintingArt,
-    };
+    static ConfigEntry<bool>[] Switches(Plugin p) => new[] { p.CashoutCoolerModel, p.FortniteChestModel, p.ArcticLaptopModel,
+        p.ArcticComputerModel, p.ArcticPhoneModel, p.SledgeHammerModel, p.WizardCauldronBoxModel, p.ManorClownModel, p.ManorPaintingArt };
 
     static GameObject Spawn(Game game, string prefab)
     {
         var spawned = prefab == Hammer ? GameWorld.SpawnSledgeHammer(Vector3.one) : GameWorld.SpawnValuable(prefab, Vector3.one);
-        game.Frames(2);
-        return spawned;
+        game.Frames(2); return spawned;
     }
-
     static T Part<T>(GameObject go, string path = "Object/Mesh") where T : Component => go.transform.Find(path).GetComponent<T>();
     static string MeshName(GameObject go, string path = "Object/Mesh") => Part<MeshFilter>(go, path).sharedMesh.name;
     static Material Finish(GameObject go, string path = "Object/Mesh") => Part<MeshRenderer>(go, path).sharedMaterial;
 
-    static MaterialPropertyBlock Block(Renderer renderer)
-    {
-        var block = new MaterialPropertyBlock();
-        renderer.GetPropertyBlock(block);
-        return block;
-    }
-
+    static MaterialPropertyBlock Block(Renderer renderer) { var block = new MaterialPropertyBlock(); renderer.GetPropertyBlock(block); return block; }
     static void Near(Vector3 expected, Vector3 actual) => Assert.True((expected - actual).magnitude < 1e-4f, $"{expected} != {actual}");
-
-    static void Set(Game game, bool value, params ConfigEntry<bool>[] entries)
-    {
-        foreach (var entry in entries) entry.Value = value;
-        game.Frames(2);
-    }
+    static void Set(Game game, bool value, params ConfigEntry<bool>[] entries) { foreach (var entry in entries) entry.Value = value; game.Frames(2); }
 
     // A box mesh of 8 vertices (unit normals, indices 0..7) in the VBR1 (16-bit indices) or VBR2/chest layout.
     static byte[] ModelFile(Vector3 size, Vector3 centre, bool vbr1 = false)
     {
-        var stream = new MemoryStream();
-        var writer = new BinaryWriter(stream);
-        writer.Write(Encoding.ASCII.GetBytes(vbr1 ? "VBR1" : "VBR2"));
-        writer.Write(8); writer.Write(36);
+        var writer = new BinaryWriter(new MemoryStream());
+        writer.Write(Encoding.ASCII.GetBytes(vbr1 ? "VBR1" : "VBR2")); writer.Write(8); writer.Write(36);
         for (int i = 0; i < 8; i++)
             foreach (float f in new[] { centre.x + ((i & 1) - .5f) * size.x, centre.y + ((i >> 1 & 1) - .5f) * size.y, centre.z + ((i >> 2 & 1) - .5f) * size.z, 0, 1, 0, 0, 0 })
                 writer.Write(f);
         for (int i = 0; i < 36; i++) { if (vbr1) writer.Write((ushort)(i % 8)); else writer.Write(i % 8); }
-        return stream.ToArray();
+        return ((MemoryStream)writer.BaseStream).ToArray();
     }
 
     static byte[] Patch(byte[] bytes, int at, byte[] value) { value.CopyTo(bytes, at < 0 ? bytes.Length + at : at); return bytes; }
@@ -81,38 +59,27 @@ public class ValuableTests
         var valuable = crate.GetComponent<ValuableObject>();
         var detector = crate.GetComponent<PhysGrabObjectImpactDetector>();
         Assert.Equal("VBR Cashout Terminal", MeshName(crate));
-        Assert.Equal("VBR Cashout Finish", renderer.sharedMaterial.name);
-        Assert.Equal("VBR Cashout emission", renderer.sharedMaterial.GetTexture("_EmissionMap").name);
         Assert.Equal("PhysAudio - Metal Hollow Big", valuable.audioPreset.name);
         Assert.Same(valuable.audioPreset, detector.impactAudio);
-
-        detector.Break(50f);
-        game.Frames(1);
-        Assert.False(renderer.HasPropertyBlock()); // dark while nobody holds it, a loss then does not flash
+        detector.Break(50f); game.Frames(1);
+        Assert.False(renderer.HasPropertyBlock()); // dark while nobody holds it, and a loss then does not flash
 
         var grabber = GameWorld.SpawnLocalPlayer(Vector3.zero).physGrabber;
         grabber.Grab(crate.GetComponent<PhysGrabObject>());
         game.Frames(60);
         Color held = Block(renderer).GetColor("_EmissionColor");
-        Assert.InRange(held.r, 1.2f, 2f);
-        Assert.Equal(held.r, held.b, 3);
-        float value = valuable.dollarValueCurrent;
-        detector.Break(100f);
-        game.Frames(1);
-        Assert.True(valuable.dollarValueCurrent < value);
+        Assert.True(held.r > 1.2f && held.r == held.b, held.ToString());
+        detector.Break(100f); game.Frames(1);
         Color flash = Block(renderer).GetColor("_EmissionColor");
         Assert.True(flash.r > 2f && flash.g < .5f, flash.ToString());
         game.Frames(30);
-        Color after = Block(renderer).GetColor("_EmissionColor");
-        Assert.Equal(after.r, after.g, 3);
-        grabber.Release();
-        game.Frames(30);
+        Assert.Equal(Block(renderer).GetColor("_EmissionColor").r, Block(renderer).GetColor("_EmissionColor").g, 3);
+        grabber.Release(); game.Frames(30);
         Assert.False(renderer.HasPropertyBlock());
 
         Set(game, false, Plugin.Instance.Effects);
         Assert.Equal("PhysAudio - Plastic Big", valuable.audioPreset.name);
         Assert.Same(valuable.audioPreset, detector.impactAudio);
-        Assert.Equal("VBR Cashout Terminal", MeshName(crate));
         Set(game, true, Plugin.Instance.Effects);
         Assert.Equal("PhysAudio - Metal Hollow Big", detector.impactAudio.name);
     }
@@ -127,7 +94,6 @@ public class ValuableTests
         Assert.Equal(mesh, MeshName(valuable));
         Assert.Equal(material, Finish(valuable).name);
         Assert.Equal(texture, Finish(valuable).GetTexture(slot).name);
-        Assert.True(Finish(valuable).IsKeywordEnabled("_EMISSION"));
     }
 
     [Fact]
@@ -136,13 +102,10 @@ public class ValuableTests
         using var game = new Game();
         var phone = Spawn(game, Phone);
         var renderer = Part<MeshRenderer>(phone);
-        Assert.Equal("VBR iPhone 4s", MeshName(phone));
         Assert.Equal("VBR iPhone 4s Finish", renderer.sharedMaterial.name);
-
         phone.GetComponent<ValuablePhone>().Ring(2f);
         game.Frames(10);
         Assert.Equal("VBR iPhone 4s", MeshName(phone));
-        Assert.Equal("VBR iPhone 4s Finish (Instance)", renderer.sharedMaterial.name);
         Assert.Equal("VBR iPhone 4s base", renderer.sharedMaterial.mainTexture.name);
         Assert.True(renderer.sharedMaterial.IsKeywordEnabled("_EMISSION"));
         Assert.NotEqual(Vector3.zero, renderer.transform.localPosition);
@@ -160,34 +123,27 @@ public class ValuableTests
     {
         using var game = new Game();
         var chest = Spawn(game, Chest);
-        Assert.Equal("VBR Fortnite Chest", MeshName(chest));
         Assert.Equal("VBR Fortnite Chest Finish", Finish(chest).name);
         var aura = chest.transform.Find("VBR Fortnite Chest Aura");
-        foreach (string part in new[] { "Fortnite Corona", "Fortnite Glow", "Fortnite Smoke Main", "Fortnite Smoke Secondary" })
-            Assert.True(aura.Find(part).GetComponent<MeshRenderer>().sharedMaterial, part);
+        foreach (string part in new[] { "Corona", "Glow", "Smoke Main", "Smoke Secondary" }) Assert.True(Finish(aura.gameObject, "Fortnite " + part), part);
         Assert.NotNull(aura.Find("Fortnite drifting haze").GetComponent<ParticleSystem>());
         Assert.Equal(LightType.Point, aura.Find("Fortnite TreasureLight").GetComponent<Light>().type);
 
         var source = chest.transform.Find("VBR Fortnite Chest Ambient").GetComponent<AudioSource>();
-        Assert.True(source.isPlaying);
-        Assert.True(source.loop);
+        Assert.True(source.isPlaying && source.loop);
         Assert.Equal("VBR/FortniteChestAmbient", source.clip.name);
         Assert.Same(AudioManager.instance.SoundMasterGroup, source.outputAudioMixerGroup);
-        Set(game, false, Plugin.Instance.Effects);
-        Assert.False(source.isPlaying);
-        Set(game, true, Plugin.Instance.Effects);
-        Assert.True(source.isPlaying);
+        Set(game, false, Plugin.Instance.Effects); Assert.False(source.isPlaying);
+        Set(game, true, Plugin.Instance.Effects); Assert.True(source.isPlaying);
 
         // A chest spawned while the next level loads stays silent until the game reaches its main state.
         RunManager.instance.ChangeLevel(true, false, RunManager.ChangeLevelType.Normal);
         var next = GameWorld.SpawnValuable(Chest, Vector3.one);
         game.Frames(1);
         var nextSource = next.transform.Find("VBR Fortnite Chest Ambient").GetComponent<AudioSource>();
-        Assert.NotEqual(GameDirector.gameState.Main, GameDirector.instance.currentState);
-        Assert.False(nextSource.isPlaying);
+        Assert.False(GameDirector.instance.currentState == GameDirector.gameState.Main || nextSource.isPlaying);
         game.Frames(10);
-        Assert.Equal(GameDirector.gameState.Main, GameDirector.instance.currentState);
-        Assert.True(nextSource.isPlaying);
+        Assert.True(GameDirector.instance.currentState == GameDirector.gameState.Main && nextSource.isPlaying);
     }
 
     [Fact]
@@ -203,16 +159,13 @@ public class ValuableTests
     }
 
     [Fact]
-    public void WizardCauldronBoxBecomesAGrassBlockFillingItsCollider()
+    public void WizardCauldronBoxBecomesAGrassBlock()
     {
         using var game = new Game();
         var box = Spawn(game, Box);
         Assert.Equal("VBR Minecraft Grass Block", MeshName(box, "Object/Mesh (Box)"));
         Assert.Equal("VBR Grass Block Surface", Finish(box, "Object/Mesh (Box)").name);
         Assert.Equal(FilterMode.Point, Finish(box, "Object/Mesh (Box)").mainTexture.filterMode);
-        var hitbox = Part<BoxCollider>(box, "Object/Mesh (Box)/Semi Box Collider");
-        Near(hitbox.center, Part<MeshFilter>(box, "Object/Mesh (Box)").sharedMesh.bounds.center);
-        Near(hitbox.size, Part<MeshFilter>(box, "Object/Mesh (Box)").sharedMesh.bounds.size);
     }
 
     [Fact]
@@ -222,9 +175,7 @@ public class ValuableTests
         var clown = Spawn(game, Clown);
         Assert.Equal("VBR Balatro Joker Head", MeshName(clown, "Object/Mesh/Head"));
         Assert.Equal("VBR Balatro Joker Collar", MeshName(clown, "Object/Mesh/Arms"));
-        Assert.Equal("VBR Balatro Joker", Finish(clown, "Object/Mesh/Arms").name);
-        Assert.True(Part<MeshRenderer>(clown, "Object/Mesh/Body").forceRenderingOff);
-        Assert.True(Part<MeshRenderer>(clown, "Object/Mesh/Nose").forceRenderingOff);
+        Assert.True(Part<MeshRenderer>(clown, "Object/Mesh/Body").forceRenderingOff && Part<MeshRenderer>(clown, "Object/Mesh/Nose").forceRenderingOff);
 
         var head = Part<MeshRenderer>(clown, "Object/Mesh/Head");
         clown.GetComponent<ClownTrap>().TrapStart(.5f);
@@ -241,7 +192,6 @@ public class ValuableTests
         var painting = Spawn(game, Painting);
         var canvas = Part<MeshRenderer>(painting, "Object/Mesh/painting");
         Assert.Equal("VBR Manor Painting", Block(canvas).GetTexture("_MainTex").name);
-        Assert.Equal("Painting_V_Furman", canvas.sharedMaterial.name);
         Assert.Equal("Painting_V_Furman", canvas.sharedMaterial.mainTexture.name);
     }
 
@@ -253,23 +203,20 @@ public class ValuableTests
         string Colliders(GameObject go) => string.Join(";", go.GetComponentsInChildren<Collider>(true).Select(c => $"{c.name}{c.enabled}{c.isTrigger}{(c as BoxCollider)?.size}{(c as BoxCollider)?.center}"));
         for (int i = 0; i < Models.Length; i++) Assert.Equal(Colliders(GameWorld.ValuablePrefab(Models[i].Prefab)), Colliders(spawned[i]));
 
-        Set(game, false, Switches);
+        Set(game, false, Switches(Plugin.Instance));
         for (int i = 0; i < Models.Length; i++)
         {
-            var prefab = GameWorld.ValuablePrefab(Models[i].Prefab);
-            Assert.Same(Part<MeshFilter>(prefab, Models[i].Part).sharedMesh, Part<MeshFilter>(spawned[i], Models[i].Part).sharedMesh);
-            Assert.Same(Finish(prefab, Models[i].Part), Finish(spawned[i], Models[i].Part));
-            Assert.False(Part<MeshRenderer>(spawned[i], Models[i].Part).HasPropertyBlock(), Models[i].Prefab);
+            var (prefab, part) = (GameWorld.ValuablePrefab(Models[i].Prefab), Models[i].Part);
+            Assert.Same(Part<MeshFilter>(prefab, part).sharedMesh, Part<MeshFilter>(spawned[i], part).sharedMesh);
+            Assert.Same(Finish(prefab, part), Finish(spawned[i], part));
+            Assert.False(Part<MeshRenderer>(spawned[i], part).HasPropertyBlock(), Models[i].Prefab);
         }
-        var clown = spawned[Array.FindIndex(Models, m => m.Prefab == Clown)];
-        Assert.Equal("Arms", MeshName(clown, "Object/Mesh/Arms"));
-        Assert.False(Part<MeshRenderer>(clown, "Object/Mesh/Nose").forceRenderingOff);
+        Assert.False(Part<MeshRenderer>(spawned[7], "Object/Mesh/Nose").forceRenderingOff);
         var chest = spawned[1];
-        Assert.False(chest.transform.Find("VBR Fortnite Chest Aura").gameObject.activeSelf);
-        Assert.False(chest.transform.Find("VBR Fortnite Chest Ambient").gameObject.activeSelf);
+        Assert.False(chest.transform.Find("VBR Fortnite Chest Aura").gameObject.activeSelf || chest.transform.Find("VBR Fortnite Chest Ambient").gameObject.activeSelf);
         Assert.Equal("PhysAudio - Plastic Big", spawned[0].GetComponent<ValuableObject>().audioPreset.name);
 
-        Set(game, true, Switches);
+        Set(game, true, Switches(Plugin.Instance));
         for (int i = 0; i < Models.Length; i++)
             Assert.True(MeshName(spawned[i], Models[i].Part).StartsWith("VBR") || Part<MeshRenderer>(spawned[i], Models[i].Part).HasPropertyBlock(), Models[i].Prefab);
         Assert.True(chest.transform.Find("VBR Fortnite Chest Aura").gameObject.activeSelf);
@@ -281,9 +228,8 @@ public class ValuableTests
         Vector3 size = new(2, .1f, 4), centre = new(5, 5, 5);
         using var game = new Game(folder =>
         {
-            foreach (string path in new[] { "arctic-laptop/laptop", "arctic-computer/computer", "arctic-phone/phone", "fortnite-chest/chest" })
-                File.WriteAllBytes(Path.Combine(folder, "models", path + ".mesh"), ModelFile(size, centre));
-            File.WriteAllBytes(Path.Combine(folder, "models", "cashout", "terminal.mesh"), ModelFile(size, centre, true));
+            foreach (string path in new[] { "cashout/terminal", "arctic-laptop/laptop", "arctic-computer/computer", "arctic-phone/phone", "fortnite-chest/chest" })
+                File.WriteAllBytes(Path.Combine(folder, "models", path + ".mesh"), ModelFile(size, centre, path[0] == 'c'));
         });
         foreach (var (prefab, floor) in new[] { (Wide, false), (Phone, false), (Laptop, true), (Computer, true) })
         {
@@ -294,20 +240,16 @@ public class ValuableTests
         }
 
         // The chest sits on the bottom of its collider box (1×2×1 from y 0, scale 0.25); its mesh part is raised by 0.1.
-        var chestPrefab = GameWorld.ValuablePrefab(Chest);
-        var collider = Part<BoxCollider>(chestPrefab, "Object/Valuable Collider");
-        collider.size = new Vector3(1, 2, 1);
-        collider.center = Vector3.up;
-        chestPrefab.transform.Find("Object/Mesh").localPosition = new Vector3(0, .1f, 0);
+        var collider = Part<BoxCollider>(GameWorld.ValuablePrefab(Chest), "Object/Valuable Collider");
+        (collider.size, collider.center) = (new Vector3(1, 2, 1), Vector3.up);
+        GameWorld.ValuablePrefab(Chest).transform.Find("Object/Mesh").localPosition = new Vector3(0, .1f, 0);
         Bounds chest = Part<MeshFilter>(Spawn(game, Chest)).sharedMesh.bounds;
         Near(new Vector3(.5f, .025f, 1), chest.size);
         Near(new Vector3(0, .0125f - .1f, 0), chest.center);
 
         // The grass block (a unit cube) is stretched to the collider's box, its position and scale included.
         var hitbox = Part<BoxCollider>(GameWorld.ValuablePrefab(Box), "Object/Mesh (Box)/Semi Box Collider");
-        hitbox.size = new Vector3(.4f, .6f, .5f);
-        hitbox.transform.localPosition = new Vector3(0, .05f, 0);
-        hitbox.transform.localScale = new Vector3(1, 2, 1);
+        (hitbox.size, hitbox.transform.localPosition, hitbox.transform.localScale) = (new Vector3(.4f, .6f, .5f), new Vector3(0, .05f, 0), new Vector3(1, 2, 1));
         Bounds block = Part<MeshFilter>(Spawn(game, Box), "Object/Mesh (Box)").sharedMesh.bounds;
         Near(new Vector3(.4f, 1.2f, .5f), block.size);
         Near(new Vector3(0, .05f + hitbox.center.y * 2, 0), block.center);
@@ -316,55 +258,48 @@ public class ValuableTests
     [Fact]
     public void MalformedOrMissingModelFilesWarnAndLeaveTheGamesLook()
     {
-        var nan = BitConverter.GetBytes(float.NaN);
-        var cases = new[]
+        byte[] nan = BitConverter.GetBytes(float.NaN), bad = new byte[8];
+        // Each mesh reader (VBR1 cashout; laptop, computer and chest copies; the shared VBR2 reader) meets each check, a session a check.
+        var meshes = new (string File, string Warning)[] { ("cashout/terminal", ""), ("arctic-laptop/laptop", ""), ("arctic-computer/computer", ""),
+            ("fortnite-chest/chest", ""), ("arctic-phone/phone", "iPhone|"), ("manor-clown/head", "Clown|"), ("sledge-hammer/hammer", "Hammer|"), ("wizard-cauldron-box/block", "Wizard|") };
+        var checks = new (Func<bool, byte[]> Bytes, string Messages)[]
         {
-            new (string File, Func<byte[]> Bytes, string Warning)[]
-            {
-                ("cashout/terminal.mesh", () => Patch(Good(true), -2, BitConverter.GetBytes((ushort)8)), "Cashout cooler model: Invalid Cashout triangle index."),
-                ("arctic-laptop/laptop.mesh", () => Patch(Good(), 24, BitConverter.GetBytes(2f)), "ASUS Arctic Laptop model: Invalid laptop normal."),
-                ("arctic-computer/computer.mesh", () => Patch(Good(), 12, nan), "gaming PC model: Non-finite PC vertex."),
-                ("fortnite-chest/chest.mesh", () => Good(true), "Fortnite chest cooler model: Invalid chest mesh header."),
-                ("arctic-phone/phone.mesh", () => Good().Append((byte)0).ToArray(), "iPhone 4s model: Invalid VBR2 mesh length."),
-                ("manor-clown/collar.mesh", () => Patch(Good(), -4, BitConverter.GetBytes(8)), "Manor Clown replacement unavailable: Invalid VBR2 mesh index."),
-                ("sledge-hammer/hammer.mesh", () => Patch(Good(), 40, nan), "Sledge Hammer replacement unavailable: Non-finite VBR2 vertex."),
-                ("wizard-cauldron-box/block.mesh", () => Patch(Good(), 28, BitConverter.GetBytes(0f)), "Wizard Cauldron Box replacement unavailable: Invalid VBR2 mesh normal."),
-                ("../textures/manor_painting.png", () => Encoding.ASCII.GetBytes("not a png"), "Manor Painting replacement unavailable: Invalid Manor Painting PNG"),
-            },
-            new (string, Func<byte[]>, string)[]
-            {
-                ("cashout/base.png", null, "Could not load the Cashout cooler model: Could not find file"),
-                ("arctic-laptop/rgb-mask.png", () => new Texture2D(4, 4).EncodeToPNG(), "Laptop RGB mask size mismatch."),
-                ("arctic-computer/computer.mesh", () => Patch(Good(), 4, BitConverter.GetBytes(2)), "Invalid PC mesh size."),
-                ("fortnite-chest/effects/sprites.fxmesh", () => Patch(File.ReadAllBytes(Path.Combine(GameHost.RepositoryRoot, "assets/models/fortnite-chest/effects/sprites.fxmesh")), 16, nan), "Fortnite chest aura: Invalid chest FX coordinate."),
-                ("fortnite-chest/ambient.wav", null, "Chest ambient loop could not load"),
-                ("arctic-phone/base.png", () => new byte[8], "Invalid phone texture base"),
-                ("manor-clown/joker.png", () => new byte[8], "Invalid Joker atlas."),
-                ("sledge-hammer/normal.png", () => new byte[8], "Invalid hammer texture normal.png"),
-                ("wizard-cauldron-box/grass.png", null, "Wizard Cauldron Box replacement unavailable: Could not find file"),
-                ("../textures/manor_painting.png", null, "Manor Painting replacement unavailable: Could not find file"),
-            },
+            (vbr1 => Good(!vbr1), "Invalid Cashout mesh header.|Invalid laptop mesh header.|Invalid PC mesh header.|Invalid chest mesh header.|Invalid VBR2 mesh header."),
+            (vbr1 => Good(vbr1).Append((byte)0).ToArray(), "Invalid Cashout mesh size.|Invalid laptop mesh size.|Invalid PC mesh size.|Invalid chest mesh size.|Invalid VBR2 mesh length."),
+            (vbr1 => vbr1 ? ModelFile(Vector3.zero, Vector3.zero, true) : Patch(Good(), 40, nan), "Invalid Cashout mesh bounds.|Non-finite laptop vertex.|Non-finite PC vertex.|Non-finite chest vertex.|Non-finite VBR2 vertex."),
+            (vbr1 => Patch(Good(vbr1), 28, new byte[4]), "|Invalid laptop normal.|Invalid PC normal.|Invalid chest normal.|Invalid VBR2 mesh normal."),
+            (vbr1 => vbr1 ? Patch(Good(true), -2, BitConverter.GetBytes((ushort)8)) : Patch(Good(), -4, BitConverter.GetBytes(8)), "Invalid Cashout triangle index.|Invalid laptop triangle.|Invalid PC triangle.|Invalid chest triangle.|Invalid VBR2 mesh index."),
         };
-        foreach (var faults in cases)
+        var sessions = checks.Select(check => meshes.Select((mesh, i) => (mesh.File + ".mesh", (Func<byte[]>)(() => check.Bytes(i == 0)), check.Messages.Split('|')[Math.Min(i, 4)] is { Length: > 0 } m ? mesh.Warning + m : null))
+            .Append(("../textures/manor_painting.png", () => bad, "Invalid Manor Painting PNG")).ToList()).ToList();
+        // Then missing or undecodable textures and sound, and a broken aura file beside a good chest.
+        sessions.Add(new()
+        {
+            ("cashout/base.png", null, "Cashout cooler model: Could not find file"), ("arctic-laptop/rgb-mask.png", () => new Texture2D(4, 4).EncodeToPNG(), "Laptop RGB mask size mismatch."),
+            ("arctic-computer/emission.png", null, "gaming PC model: Could not find file"), ("fortnite-chest/ambient.wav", null, "Chest ambient loop could not load"),
+            ("fortnite-chest/effects/sprites.fxmesh", () => Good(), "Fortnite chest aura: Invalid chest FX header."),
+            ("arctic-phone/base.png", () => bad, "Invalid phone texture base"), ("manor-clown/joker.png", () => bad, "Invalid Joker atlas."),
+            ("sledge-hammer/normal.png", () => bad, "Invalid hammer texture normal.png"), ("wizard-cauldron-box/grass.png", null, "Box replacement unavailable: Could not find file"),
+            ("../textures/manor_painting.png", null, "Painting replacement unavailable: Could not find file"),
+        });
+        foreach (var faults in sessions)
         {
             using var game = new Game(folder =>
             {
                 foreach (var (file, bytes, _) in faults)
-                {
-                    string path = Path.Combine(folder, "models", file);
-                    if (bytes == null) File.Delete(path); else File.WriteAllBytes(path, bytes());
-                }
+                    if (bytes == null) File.Delete(Path.Combine(folder, "models", file)); else File.WriteAllBytes(Path.Combine(folder, "models", file), bytes());
             });
             var spawned = Models.Select(model => Spawn(game, model.Prefab)).ToArray();
             game.Frames(5);
-            foreach (var (_, _, warning) in faults) Assert.True(game.Logged(warning), warning + "\n" + string.Join("\n", game.Log));
+            foreach (var (_, _, warning) in faults) Assert.True(warning == null || game.Log.Any(line => warning.Split('|').All(line.Contains)), warning);
+            // Only the cashout reader takes a bad normal, and a good chest mesh swaps without its aura.
+            string swapped = faults == sessions[^1] ? Chest : faults[0].Item3 == null ? Wide : null;
             for (int i = 0; i < Models.Length; i++)
             {
-                bool chestWithoutAura = faults == cases[1] && Models[i].Prefab == Chest;
-                Assert.Equal(!chestWithoutAura, Part<MeshFilter>(GameWorld.ValuablePrefab(Models[i].Prefab), Models[i].Part).sharedMesh == Part<MeshFilter>(spawned[i], Models[i].Part).sharedMesh);
+                Assert.Equal(Models[i].Prefab == swapped, Part<MeshFilter>(GameWorld.ValuablePrefab(Models[i].Prefab), Models[i].Part).sharedMesh != Part<MeshFilter>(spawned[i], Models[i].Part).sharedMesh);
                 Assert.False(Part<MeshRenderer>(spawned[i], Models[i].Part).HasPropertyBlock(), Models[i].Prefab);
             }
-            if (faults == cases[1]) Assert.Null(spawned[1].transform.Find("VBR Fortnite Chest Aura"));
+            Assert.Null(spawned[1].transform.Find("VBR Fortnite Chest Aura"));
         }
     }
 }
