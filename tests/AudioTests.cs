@@ -108,7 +108,7 @@ public class AudioTests
         Assert.Single(Playing("menu hover"));
 
         string path = Path.Combine(game.Root, "map.json");
-        foreach (string bad in new[] { "{", "null", """{"Rules":[{"Files":["a.ogg"]}]}""", """{"Rules":[null]}""" })
+        foreach (string bad in new[] { "{", "null", """{"Rules":[{"Files":["a.ogg"]}]}""", """{"Rules":[null]}""", """{"Rules":[{"Clip":"x","Files":[null]}]}""" })
         {
             File.WriteAllText(path, bad);
             Assert.ThrowsAny<Exception>(() => ReplacementMap.Load(path));

@@ -12,8 +12,8 @@ internal sealed class ReplacementMap
     public List<ReplacementRule> Rules { get; set; } = new();
 
     /// <summary>
-    /// Throws on a missing or unreadable file, and on a rule without a clip name or file list, so the
-    /// catalog warns once instead of stopping halfway through its rules.
+    /// Throws on a missing or unreadable file, and on a rule without a clip name or file list or with
+    /// a null file name, so the catalog warns once instead of stopping halfway through its rules.
     /// </summary>
     internal static ReplacementMap Load(string path)
     {
@@ -21,7 +21,7 @@ internal sealed class ReplacementMap
             ?? throw new InvalidDataException("empty sound map: " + path);
         map.Rules ??= new();
         foreach (var rule in map.Rules)
-            if (rule?.Clip is null || rule.Files is null)
+            if (rule?.Clip is null || rule.Files is null || System.Array.IndexOf(rule.Files, null) >= 0)
                 throw new InvalidDataException("a rule without Clip or Files in " + path);
         return map;
     }
