@@ -32,7 +32,8 @@ internal static class SoundReplacement
     }
 
     internal static bool WiderRange(Sound sound, AudioClip original) =>
-        PhotonBlasterAudio.OwnsLoop(sound) || PhotonBlasterAudio.OwnsCharge(sound) ||
+        PhotonBlasterAudio.OwnsLoop(sound) && original.name == LaserBeamAudio.BeamLoop ||
+        PhotonBlasterAudio.OwnsCharge(sound) && original.name == LaserBeamAudio.Charge ||
         LaserBeamAudio.IsBeamOneShot(original.name) && BlasterSounds.TryGetValue(sound, out _);
 
     /// <summary>
