@@ -19,6 +19,7 @@ public static class GameHost
     {
         EngineLoop.Reset();
         string plugin = Path.Combine(root, "BepInEx", "plugins", "BribeZa");
+        if (Directory.Exists(plugin)) Directory.Delete(plugin, true);
         Directory.CreateDirectory(plugin);
         File.Copy(Path.Combine(AppContext.BaseDirectory, "BribeZa.dll"), Path.Combine(plugin, "BribeZa.dll"), true);
         Copy(Path.Combine(RepositoryRoot, "assets"), plugin);
@@ -48,14 +49,19 @@ public static class GameHost
     public static int Main(string[] args)
     {
         int frames = 600;
-        var keys = new List<(int frame, KeyCode key)>();
+        var inputs = new List<(int frame, Action input)>();
         for (int i = 0; i < args.Length; i++)
         {
             if (args[i] == "--frames" && i + 1 < args.Length) { frames = int.Parse(args[++i]); }
-            else if (args[i] == "--key" && i + 1 < args.Length)
+            else if ((args[i] == "--key" || args[i] == "--click") && i + 1 < args.Length)
             {
-                string[] parts = args[++i].Split('@');
-                keys.Add((parts.Length > 1 ? int.Parse(parts[1]) : 1, Enum.Parse<KeyCode>(parts[0], true)));
+                bool key = args[i] == "--key";
+                string value = args[++i];
+                int at = value.LastIndexOf('@');
+                string name = at < 0 ? value : value.Substring(0, at);
+                KeyCode code = key ? Enum.Parse<KeyCode>(name, true) : KeyCode.None;
+                Action input = key ? () => EngineLoop.PressKey(code) : () => EngineLoop.Click(name);
+                inputs.Add((at < 0 ? 1 : int.Parse(value.Substring(at + 1)), input));
             }
         }
         string root = Path.Combine(Path.GetTempPath(), "bribeza-game");
@@ -63,7 +69,7 @@ public static class GameHost
         int frame = 0;
         for (; frame < frames && !EngineLoop.QuitRequested; frame++)
         {
-            foreach (var (at, key) in keys) { if (at == frame) { EngineLoop.PressKey(key); } }
+            foreach (var (at, input) in inputs) { if (at == frame) { input(); } }
             EngineLoop.Tick();
         }
         Console.WriteLine($"Ran {frame} frames{(EngineLoop.QuitRequested ? " (the game quit)" : "")}.");

@@ -245,7 +245,7 @@ public class AudioTests
         for (int i = 0; i < 3000 && Saved() == 0; i++) game.Frames(1);
         var probe = game.Log.Where(line => line.Contains("] PROBE ")).ToList();
         foreach (string line in new[] { "oneshot: matched=True", "oneshot source destroyed after replacement duration=True", "loop: ",
-            "loop faded and stopped=True", "both extraction variants observed=True", "mapped playback rates: tested=21, failed=0", "player-head isolation",
+            "loop faded and stopped=True", "both extraction variants observed=True", "mapped playback rates: tested=21, failed=0", "player-head isolation: heads=1, graphics=3, frames=240, themeBindings=0, observedColorChanges=0",
             "fallback: missingKeepsVanilla=True, partialUsesRemaining=True, corruptKeepsVanilla=True, missingLogoUsesVanilla=True" })
             Assert.Contains(probe, l => l.Contains("PROBE " + line));
         Assert.DoesNotContain(probe, l => l.Contains("=False"));

@@ -1,6 +1,7 @@
-// Test host: starts the game folder and the plug-in through the example's GameHost, collects the log.
+// Test host: starts the game folder and the plug-in through the example's GameHost, collects the log; runs the example itself.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using BepInEx.Logging;
@@ -29,6 +30,20 @@ sealed class Game : IDisposable
     public void Press(KeyCode key) { EngineLoop.PressKey(key); EngineLoop.Tick(); }
     public bool Logged(string text) => Log.Any(line => line.Contains(text));
     void Collect(LogLevel level, string line) { lock (Log) { Log.Add(line); } }
+
+    /// <summary>Runs the example as its own process with its temp folder (and so its game folder) under dir.</summary>
+    public static string RunExample(string dir, params string[] args)
+    {
+        var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = dir };
+        start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "example.dll"));
+        foreach (string arg in args) start.ArgumentList.Add(arg);
+        start.Environment["TMPDIR"] = dir;
+        using Process process = Process.Start(start);
+        var error = process.StandardError.ReadToEndAsync();
+        string output = process.StandardOutput.ReadToEnd();
+        Assert.True(process.WaitForExit(300_000), "example timed out");
+        return output + error.Result;
+    }
 
     public void Dispose()
     {

@@ -1,7 +1,6 @@
 // J25 developer room, J26 lab automated checks.
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using BribeZa.Development;
@@ -204,26 +203,13 @@ public class LabTests
         Leave();
     }
 
-    static string RunExample(string dir, params string[] args)
-    {
-        var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = dir };
-        start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "example.dll"));
-        foreach (string arg in args) start.ArgumentList.Add(arg);
-        start.Environment["TMPDIR"] = dir;
-        using Process process = Process.Start(start);
-        var error = process.StandardError.ReadToEndAsync();
-        string output = process.StandardOutput.ReadToEnd();
-        Assert.True(process.WaitForExit(300_000), "example timed out");
-        return output + error.Result;
-    }
-
     [Fact]
     public void GenericCheckRunsItsLinesThenReturnsToTheMenuWithoutQuitting()
     {
         string dir = Directory.CreateTempSubdirectory("bribeza-lab").FullName;
         try
         {
-            string output = RunExample(dir, "--frames", "3000", "--vbr-lab-test");
+            string output = Game.RunExample(dir, "--frames", "3000", "--vbr-lab-test");
             string[] expected =
             {
                 "LAB WALKIE CHECK: before=2; after=2; stable=True",
@@ -250,7 +236,7 @@ public class LabTests
         try
         {
             string golem = Path.Combine(dir, "golem");
-            string output = RunExample(dir, "--frames", "6000", "--vbr-lab-golem-test", "--vbr-golem-output=" + golem);
+            string output = Game.RunExample(dir, "--frames", "6000", "--vbr-lab-golem-test", "--vbr-golem-output=" + golem);
             Assert.Contains("GOLEM CHECK complete; returned=True", output);
             Assert.Contains("(the game quit)", output);
             JArray results = JArray.Parse(File.ReadAllText(Path.Combine(golem, "results.json")));

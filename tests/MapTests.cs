@@ -16,8 +16,13 @@ public class MapTests
     static (Game game, MapToolController tool, IPhoneMapDevice device) Start(bool ledOff = false)
     {
         var game = new Game();
-        var tool = GameWorld.GiveMapTool(PlayerAvatar.instance);
-        tool.ledMesh.enabled = !ledOff;
+        var tool = PlayerAvatar.instance.mapToolController;
+        if (ledOff)
+        {
+            Object.DestroyImmediate(tool.gameObject);
+            tool = GameWorld.GiveMapTool(PlayerAvatar.instance);
+            tool.ledMesh.enabled = false;
+        }
         game.Frames(2);
         return (game, tool, tool.GetComponent<IPhoneMapDevice>());
     }

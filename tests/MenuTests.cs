@@ -104,6 +104,11 @@ public class MenuTests
         Assert.True(box.color == MenuSelectionBox.colorIdleDefault && key.mainButtonBG.color == Orange && key.behindButtonBG.color == DarkOrange);
         Assert.Equal("Menu Font SDF Material", label.fontSharedMaterial.name);
         Assert.False(clone);
+        Assert.True(label.color == Grey);
+
+        Plugin.Instance.Theme.Value = true;
+        game.Frames(1);
+        Assert.True(Near(label.color, ThemePalette.MainColor));
     }
 
     [Fact]
@@ -242,20 +247,24 @@ public class MenuTests
     public void HalloweenMoonArtDressesTheMenuSkyAndTowerMoonsAndOffRestores()
     {
         using var game = Menu();
-        var sky = HalloweenSky(game);
-        Assert.Equal("VBR/halloween_petardmoon.png", sky.GetTexture("_MoonTex").name);
-        var approved = GameWorld.SpawnHalloweenTower(Vector3.zero);
+        GameManager.instance.gameEvent = GameManager.GameEvents.Halloween;
+        RunManager.instance.ChangeLevel(false, false, RunManager.ChangeLevelType.Recording);
+        game.Frames(5);
+        var towers = Object.FindObjectsOfType<ExtractionPoint>().Select(point => point.GetComponentInChildren<ExtractionHalloweenTower>()).ToArray();
+        Assert.Equal(3, towers.Length);
+        Assert.All(towers, tower => Assert.Equal("VBR/halloween_moon_approves.png", tower.moonRenderer.sharedMaterial.mainTexture.name));
         var disapproved = GameWorld.SpawnHalloweenTower(Vector3.one, false);
         game.Frames(1);
-        Assert.Equal("VBR/halloween_moon_approves.png", approved.moonRenderer.sharedMaterial.mainTexture.name);
         Assert.Equal("VBR/halloween_moon_disapprove.png", disapproved.moonRenderer.sharedMaterial.mainTexture.name);
+        var sky = HalloweenSky(game);
+        Assert.Equal("VBR/halloween_petardmoon.png", sky.GetTexture("_MoonTex").name);
 
         Plugin.Instance.MoonArt.Value = false;
         game.Frames(1);
         Assert.Equal("halloween_moon", sky.GetTexture("_MoonTex").name);
         disapproved.MoonSetup();
         Assert.Equal("halloween_moon_disapproved", disapproved.moonRenderer.sharedMaterial.mainTexture.name);
-        Assert.Equal("halloween_moon_approved", approved.approvedMoonTexture.name);
+        Assert.Equal("halloween_moon_approved", disapproved.approvedMoonTexture.name);
     }
 
     [Fact]

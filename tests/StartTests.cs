@@ -41,6 +41,27 @@ public class StartTests
     }
 
     [Fact]
+    public void TheStartSkipsAMalformedLineEmptiesThePluginFolderAndClicksIntoTheLab()
+    {
+        string dir = Directory.CreateTempSubdirectory("bribeza-start").FullName;
+        try
+        {
+            string folder = Path.Combine(dir, "bribeza-game", "BepInEx");
+            string stale = Path.Combine(folder, "plugins", "BribeZa", "stale.txt"), config = Path.Combine(folder, "config", Plugin.Id + ".cfg");
+            Directory.CreateDirectory(Path.GetDirectoryName(stale));
+            Directory.CreateDirectory(Path.GetDirectoryName(config));
+            File.WriteAllText(stale, "");
+            File.WriteAllText(config, "[Features]\nthis line has no value\nLogo = false\n");
+            string output = Game.RunExample(dir, "--frames", "300", "--click", "DEVELOPER ROOM [F10]@60", "--click", "ENTER DEVELOPER ROOM@90");
+            Assert.Contains("Malformed line 2 in " + Plugin.Id + ".cfg: \"this line has no value\"; skipped", output);
+            Assert.Contains("LAB READY: Room ready.", output);
+            Assert.False(File.Exists(stale));
+            Assert.Contains("Logo = false", File.ReadAllLines(config));
+        }
+        finally { Directory.Delete(dir, true); }
+    }
+
+    [Fact]
     public void SettingASwitchRefreshesItsFeatureOnTheNextFrame()
     {
         using var game = new Game();

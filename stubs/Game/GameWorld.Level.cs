@@ -192,7 +192,6 @@ public static partial class GameWorld
         box.AddComponent<ItemWalkieBox>().walkieTalkiePrefab = walkie;
         GameObject drone = ItemPrefab("Item Drone Battery");
         drone.AddComponent<ItemBattery>();
-        Object.DestroyImmediate(SpawnSledgeHammer(Vector3.zero));
         GameObject hammer = ValuablePrefab("Item Melee Sledge Hammer");
         hammer.AddComponent<ItemAttributes>();
         GameObject blaster = CatalogRef(EnemyPrefab("Item Gun Laser"), "Items/").prefab;
@@ -276,6 +275,7 @@ public static partial class GameWorld
         PlayerAvatar avatar = SpawnLocalPlayer(Vector3.up);
         avatar.photonView.ViewID = 1;
         avatar.localCamera.gameObject.AddComponent<CameraAim>();
+        GiveMapTool(avatar);
     }
 
     static void BuildHud()

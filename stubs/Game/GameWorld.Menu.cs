@@ -174,6 +174,11 @@ public static partial class GameWorld
         language.textName = MText(languageRoot, "Language Name", "", MWhite);
         language.border = MRaw(languageRoot, "Border", MBlue);
         language.background = MRaw(languageRoot, "Background", MBlue);
+        RectTransform headRoot = MRect(pageRect, "Menu Player Head", 80f, 80f);
+        headRoot.gameObject.AddComponent<MenuPlayerHead>();
+        MRaw(headRoot, "Head", MOrange);
+        MRaw(headRoot, "Eye Left", MWhite);
+        MRaw(headRoot, "Eye Right", MWhite);
         RectTransform saveRoot = MRect(pageRect, "Save File", 300f, 30f);
         saveRoot.gameObject.AddComponent<MenuElementSaveFile>().saveFileHeader = MText(saveRoot, "Save File Header", "", MWhite);
         canvas.gameObject.SetActive(true);

@@ -1,4 +1,5 @@
-// Stand-in for the game's LevelGenerator: builds the current level's start room in a coroutine, bakes its navmesh, spawns enemies.
+// Stand-in for the game's LevelGenerator: builds the current level's start room in a coroutine (with Halloween towers at its
+// extraction points during the event), bakes its navmesh, spawns enemies.
 using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -36,7 +37,12 @@ public partial class LevelGenerator : MonoBehaviour
         LevelPathPoints.AddRange(room.GetComponentsInChildren<LevelPoint>(true));
         RoundDirector round = RoundDirector.instance;
         round.extractionPointList.Clear();
-        foreach (ExtractionPoint point in room.GetComponentsInChildren<ExtractionPoint>(true)) round.extractionPointList.Add(point.gameObject);
+        bool halloween = GameManager.instance && GameManager.instance.currentGameEvent == GameManager.GameEvents.Halloween;
+        foreach (ExtractionPoint point in room.GetComponentsInChildren<ExtractionPoint>(true))
+        {
+            round.extractionPointList.Add(point.gameObject);
+            if (halloween) GameWorld.SpawnHalloweenTower(point.transform.position + Vector3.up * 3f).transform.SetParent(point.transform, true);
+        }
         round.extractionPoints = round.extractionPointList.Count;
         round.currentHaul = 0; round.allExtractionPointsCompleted = false;
         if (round.extractionHaulGoal <= 0) round.extractionHaulGoal = 1000;

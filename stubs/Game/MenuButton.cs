@@ -1,4 +1,4 @@
-// Stand-in for the game's MenuButton: a menu label coloured by its normal, hover and clicked state.
+// Stand-in for the game's MenuButton: a menu label coloured by its normal, hover and clicked state every frame.
 using System.Runtime.CompilerServices;
 using TMPro;
 using UnityEngine;
@@ -18,8 +18,7 @@ public partial class MenuButton : MonoBehaviour
     {
         if (clickTimer > 0f) clickTimer -= Time.deltaTime;
         int state = disabled ? 0 : clickTimer > 0f ? 2 : hovering ? 1 : 0;
-        if (state == shown) return;
-        if (state == 1 && MenuManager.instance) MenuManager.instance.MenuEffectHover();
+        if (state == 1 && shown != 1 && MenuManager.instance) MenuManager.instance.MenuEffectHover();
         shown = state;
         if (state == 2) ButtonClicked();
         else if (state == 1) ButtonHover();

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Text;
+using BepInEx.Logging;
 
 namespace BepInEx.Configuration;
 
@@ -70,6 +71,7 @@ public sealed class ConfigEntry<T> : ConfigEntryBase
 
 public sealed class ConfigFile
 {
+    static readonly ManualLogSource log = new("BepInEx");
     readonly Dictionary<(string, string), ConfigEntryBase> entries = new();
     readonly List<ConfigEntryBase> order = new();
     readonly Dictionary<(string, string), string> orphans = new();
@@ -80,7 +82,7 @@ public sealed class ConfigFile
     public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata)
     {
         ConfigFilePath = configPath; owner = ownerMetadata;
-        if (File.Exists(configPath)) { Reload(); }
+        if (File.Exists(configPath)) { Read(false); }
         else if (saveOnInit) { Save(); }
     }
 
@@ -102,7 +104,10 @@ public sealed class ConfigFile
     }
 
     /// <summary>Re-reads the file; entries whose value changed raise SettingChanged. Throws on a malformed file.</summary>
-    public void Reload()
+    public void Reload() => Read(true);
+
+    // At load (strict false) a line that cannot be read is reported in the log and skipped rather than thrown.
+    void Read(bool strict)
     {
         var values = new Dictionary<(string, string), string>();
         string section = "";
@@ -114,7 +119,13 @@ public sealed class ConfigFile
             if (line.Length == 0 || line.StartsWith("#")) { continue; }
             if (line.StartsWith("[") && line.EndsWith("]")) { section = line.Substring(1, line.Length - 2).Trim(); continue; }
             int equals = line.IndexOf('=');
-            if (equals <= 0) { throw new FormatException($"Malformed line {number} in {Path.GetFileName(ConfigFilePath)}: \"{line}\""); }
+            if (equals <= 0)
+            {
+                var error = new FormatException($"Malformed line {number} in {Path.GetFileName(ConfigFilePath)}: \"{line}\"");
+                if (strict) { throw error; }
+                log.LogWarning(error.Message + "; skipped");
+                continue;
+            }
             values[(section, line.Substring(0, equals).Trim())] = line.Substring(equals + 1).Trim();
         }
         var parsed = new List<(ConfigEntryBase, object)>();

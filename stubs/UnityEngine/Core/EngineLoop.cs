@@ -10,7 +10,6 @@ namespace UnityEngine;
 public static partial class EngineLoop
 {
     public static float FrameDeltaTime = 1f / 60f;
-    public static string[] CommandLine = new string[0];
     public static bool QuitRequested { get; internal set; }
 
     internal sealed class Messages
