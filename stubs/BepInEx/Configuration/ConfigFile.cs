@@ -121,9 +121,9 @@ public sealed class ConfigFile
             int equals = line.IndexOf('=');
             if (equals <= 0)
             {
-                var error = new FormatException($"Malformed line {number} in {Path.GetFileName(ConfigFilePath)}: \"{line}\"");
-                if (strict) { throw error; }
-                log.LogWarning(error.Message + "; skipped");
+                string error = $"Malformed line {number} in {Path.GetFileName(ConfigFilePath)}: \"{line}\"";
+                if (strict) { throw new FormatException(error); }
+                log.LogWarning(error + "; skipped");
                 continue;
             }
             values[(section, line.Substring(0, equals).Trim())] = line.Substring(equals + 1).Trim();
