@@ -96,6 +96,13 @@ public class AudioTests
         MenuManager.instance.MenuEffectClick(MenuManager.MenuClickEffectType.Tick);
         Assert.Single(Playing("menu tick"));
         Assert.Equal("VBR/good.ogg", new Sound { Sounds = new[] { Clip("extraction point number field in") } }.Play(Vector3.zero).clip.name);
+
+        // A file restored before the catalog is disposed and loaded again is used.
+        File.Copy(Path.Combine(game.PluginFolder, "sounds", "hover.ogg"), Path.Combine(game.PluginFolder, "sounds", "gone.ogg"));
+        Plugin.Instance.Catalog.Dispose();
+        Plugin.Instance.StartCoroutine(Plugin.Instance.Catalog.Load());
+        game.Frames(5);
+        Assert.True(game.Logged("Assets ready: 3 sound rules, 2 unique audio files"));
     }
 
     [Fact]

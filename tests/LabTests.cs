@@ -59,6 +59,7 @@ public class LabTests
         Assert.True(LabSession.InMap);
         Assert.Equal(new[] { "CENTRAL HUB", "VALUABLES GALLERY", "ALL SHOP ITEMS", "EXTRACTION LAB", "ENEMY ARENA" }, Lab.Map.Rooms.Select(r => r.Name));
         Assert.Equal(4, Object.FindObjectsOfType<Transform>().Count(t => t.name == "Passage room volume"));
+        Assert.All(Lab.Map.Rooms, room => Assert.True(room.Volume.GetComponent<BoxCollider>().isTrigger && room.Volume.gameObject.layer == LayerMask.NameToLayer("RoomVolume")));
         Assert.NotNull(GameObject.Find("Truck bay floor"));
         Assert.Equal(12, Lab.Valuables.Count);
         Assert.Equal(5, Lab.Items.Count);
@@ -243,6 +244,14 @@ public class LabTests
             Assert.Equal(74, results.Count);
             Assert.Empty(results.Where(r => !(bool)r["pass"]).Select(r => (string)r["name"]));
             Assert.All(new[] { "idle", "walk", "throw", "carry", "hurt-stage-3", "health-0", "native-carry" }, name => Assert.True(File.Exists(Path.Combine(golem, name + ".png")), name));
+
+            // A check that fails inside a nested step is recorded, and the run still returns and quits.
+            string blocked = Path.Combine(dir, "blocked");
+            Directory.CreateDirectory(Path.Combine(blocked, "hurt-stage-0.png"));
+            output = Game.RunExample(dir, "--frames", "6000", "--vbr-lab-golem-test", "--vbr-golem-output=" + blocked);
+            Assert.Contains("GOLEM CHECK complete; returned=True", output);
+            Assert.Contains("(the game quit)", output);
+            Assert.Contains(JArray.Parse(File.ReadAllText(Path.Combine(blocked, "results.json"))), r => (string)r["name"] == "fixture exception" && !(bool)r["pass"]);
         }
         finally { Directory.Delete(dir, true); }
     }

@@ -157,6 +157,14 @@ public class LaserTests
         Assert.Equal(new Color(1f, 0.3f, 0.1f), meterLight.color);
         Assert.Equal(cannon.mainOnColor, cannon.mainLight.color);
         Assert.Same(attributes.icon, spot.currentEmoji);
+
+        // A lit beam that hits nothing keeps the impact hidden.
+        Plugin.Instance.DarkFountainBeam.Value = true;
+        game.Frames(120);
+        gun.semiLaser.LaserActive(gun.muzzleTransform.position, gun.muzzleTransform.position + gun.muzzleTransform.forward * 15f, false);
+        game.Frames(1);
+        Assert.True(gun.semiLaser.transform.Find("Dark Fountain beam").GetComponent<MeshRenderer>().enabled);
+        Assert.False(gun.semiLaser.hitTransform.Find("Dark Fountain impact").GetComponent<MeshRenderer>().enabled);
     }
 
     [Fact]

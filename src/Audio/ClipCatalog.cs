@@ -144,7 +144,7 @@ internal sealed class ClipCatalog : IDisposable
     {
         foreach (var clip in owned) if (clip) UnityEngine.Object.Destroy(clip);
         if (Logo) UnityEngine.Object.Destroy(Logo);
-        // Clearing files means a later Load decodes everything again.
-        owned.Clear(); files.Clear(); rules.Clear();
+        // Clearing files and failures means a later Load decodes everything again.
+        owned.Clear(); files.Clear(); rules.Clear(); failed.Clear();
     }
 }

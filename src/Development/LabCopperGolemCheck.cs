@@ -43,24 +43,26 @@ internal static class LabCopperGolemCheck
 		Directory.CreateDirectory(output);
 		Results.Clear();
 
-		var body = Body(session);
+		var body = new Stack<IEnumerator>(new[] { Body(session) });
 		try
 		{
 			// MoveNext is driven by hand because C# forbids yield inside a try that has a catch.
-			// An exception thrown by Body becomes a failed "fixture exception" check, and the
-			// finally still restores config and writes results.
+			// Nested checks that Body yields are driven here too. An exception thrown by Body or
+			// one of them becomes a failed "fixture exception" check, and the finally still
+			// restores config and writes results.
 			while (true)
 			{
 				bool advanced;
-				try { advanced = body.MoveNext(); }
+				try { advanced = body.Peek().MoveNext(); }
 				catch (Exception error)
 				{
 					Check("fixture exception", false, error.ToString());
 					break;
 				}
 
-				if (!advanced) break;
-				yield return body.Current;
+				if (!advanced) { body.Pop(); if (body.Count == 0) break; continue; }
+				if (body.Peek().Current is IEnumerator nested) { body.Push(nested); continue; }
+				yield return body.Peek().Current;
 			}
 		}
 		finally
@@ -238,7 +240,7 @@ internal static class LabCopperGolemCheck
 		yield return null;
 		var particles = owner.particleBits;
 		var deathParticles = particles.GetComponent<ParticleSystemRenderer>();
-		Check("alive before lethal hit", owner.gameObject.activeInHierarchy && health.health > 1);
+		Check("alive before lethal hit", owner.gameObject.activeInHierarchy && (int)AccessTools.Field(typeof(EnemyHealth), "healthCurrent").GetValue(health) > 1);
 		bool lethalFlash = false;
 		// The listener runs synchronously inside Hurt during onDeathStart. It therefore sees the
 		// flash and stage 3 before any frame passes, and it is removed right after so later deaths

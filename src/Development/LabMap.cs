@@ -175,7 +175,7 @@ namespace BribeZa.Development
                 }
             }
             var volumeObject=new GameObject("Room volume"); volumeObject.transform.SetParent(obj.transform); volumeObject.transform.position=center+Vector3.up*4;
-            volumeObject.AddComponent<BoxCollider>().size=new Vector3(width,8,depth);
+            volumeObject.layer=LayerMask.NameToLayer("RoomVolume"); var volumeCollider=volumeObject.AddComponent<BoxCollider>(); volumeCollider.size=new Vector3(width,8,depth); volumeCollider.isTrigger=true;
             // ReverbPreset is null if no preset asset is loaded.
             r.Volume=volumeObject.AddComponent<RoomVolume>(); r.Volume.Module=module; r.Volume.ReverbPreset=Resources.FindObjectsOfTypeAll<ReverbPreset>().FirstOrDefault();
             // Level points form a 3x3 grid inset 6 from each wall. In a 32-wide room the x offsets

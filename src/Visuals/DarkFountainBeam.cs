@@ -60,7 +60,7 @@ internal sealed class DarkFountainBeam : MonoBehaviour {
         // The surface is built lazily. On failure, unsupported is set, and later frames take the
         // restore path.
         if (!surface && (lit || hit) && !CreateSurface()) return;
-        if (surface) { if (hit) impact.Show(laser, material, IsHitting(laser)); else impact.SetEnabled(true); }
+        if (surface) { if (hit) impact.Show(laser, material, IsHitting(laser)); else impact.SetEnabled(false); }
         if (!lit) { Restore(); return; }
         var start = muzzle.position; var delta = EndPoint(laser) - start;
 
