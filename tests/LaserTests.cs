@@ -161,7 +161,7 @@ public class LaserTests
         // A lit beam that hits nothing keeps the impact hidden.
         Plugin.Instance.DarkFountainBeam.Value = true;
         game.Frames(120);
-        gun.semiLaser.LaserActive(gun.muzzleTransform.position, gun.muzzleTransform.position + gun.muzzleTransform.forward * 15f, false);
+        gun.semiLaser.LaserActive(gun.muzzleTransform.position, gun.muzzleTransform.position + gun.muzzleTransform.forward * gun.range, false);
         game.Frames(1);
         Assert.True(gun.semiLaser.transform.Find("Dark Fountain beam").GetComponent<MeshRenderer>().enabled);
         Assert.False(gun.semiLaser.hitTransform.Find("Dark Fountain impact").GetComponent<MeshRenderer>().enabled);
