@@ -1,4 +1,4 @@
-// J3 sound effects, J4 music, J23 F8 inventory, J24 audio probe.
+// Sound effects, music, the F8 inventory and the audio probe.
 using System;
 using System.Collections.Generic;
 using System.IO;

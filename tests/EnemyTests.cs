@@ -1,4 +1,4 @@
-// J11 Enderman Thin Man, J12 Copper Golem Rugrat.
+// Enderman Thin Man and Copper Golem Rugrat.
 using System;
 using System.IO;
 using System.IO.Compression;

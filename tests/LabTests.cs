@@ -1,4 +1,4 @@
-// J25 developer room, J26 lab automated checks.
+// The developer room and the lab's automated checks.
 using System;
 using System.Collections.Generic;
 using System.IO;

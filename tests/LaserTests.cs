@@ -1,4 +1,4 @@
-// J8 rainbow Beamer, J9 rainbow Wizard Staff, J10 dark fountain beam.
+// Rainbow Beamer, rainbow Wizard Staff and the dark fountain beam.
 using System.Collections.Generic;
 using System.Linq;
 using BribeZa.Visuals;

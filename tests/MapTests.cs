@@ -1,4 +1,4 @@
-// J22 iPhone map device and Maps interface (and the flashlight hidden while the phone is held).
+// iPhone map device and Maps interface (and the flashlight hidden while the phone is held).
 using System.Linq;
 using BribeZa.Visuals;
 using HarmonyLib;

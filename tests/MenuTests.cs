@@ -1,4 +1,4 @@
-// J5 logo and splash, J6 green theme, J7 Halloween moon art.
+// Logo and splash, green theme, Halloween moon art.
 using System.IO;
 using System.Linq;
 using BribeZa.Visuals;

@@ -1,4 +1,4 @@
-// J1 the plug-in starts, J2 live settings and F6 reload.
+// The plug-in starts; live settings and F6 reload.
 using System.IO;
 using System.Linq;
 using System.Reflection;

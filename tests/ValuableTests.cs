@@ -1,4 +1,4 @@
-// J13–J21 valuable and item models; the rules they rest on: model file checks, fitting to bounds, restore on off.
+// Valuable and item models; the rules they rest on: model file checks, fitting to bounds, restore on off.
 using System;
 using System.IO;
 using System.Linq;
