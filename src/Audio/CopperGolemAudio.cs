@@ -215,12 +215,12 @@ internal static class CopperGolemAudio
             Environment.SpecialFolder.ApplicationData), ".minecraft");
         // The asset index id becomes a file name. It is therefore capped at 16 characters, with no
         // path separators or colon.
-        var version = (string)ReadJson(Path.Combine(mcRoot, "versions", "1.21.11", "1.21.11.json"))
+        var assetIndexId = (string)ReadJson(Path.Combine(mcRoot, "versions", "1.21.11", "1.21.11.json"))
             ["assetIndex"]?["id"] ?? throw new InvalidDataException("Minecraft asset index missing.");
-        if (version.Length > 16 || version.IndexOfAny(new[] { '/', '\\', ':' }) >= 0)
+        if (assetIndexId.Length > 16 || assetIndexId.IndexOfAny(new[] { '/', '\\', ':' }) >= 0)
             throw new InvalidDataException("Invalid Minecraft asset index.");
         assets = Path.Combine(mcRoot, "assets");
-        var index = ReadJson(Path.Combine(assets, "indexes", version + ".json"));
+        var index = ReadJson(Path.Combine(assets, "indexes", assetIndexId + ".json"));
         objects = index["objects"] as JObject ?? throw new InvalidDataException("Minecraft asset objects missing.");
         // sounds.json is resolved through the index and hash-checked like the audio files.
         var sounds = ReadJson(Hash("minecraft/sounds.json"));

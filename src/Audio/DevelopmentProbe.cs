@@ -240,10 +240,10 @@ internal static class EnemySightingAudioPatch
     {
         var code = instructions.ToList();
         MethodInfo setClip = AccessTools.PropertySetter(typeof(AudioSource), nameof(AudioSource.clip));
-        var findsClip = code.Where(instruction => instruction.Calls(setClip)).ToArray();
+        var clipSetters = code.Where(instruction => instruction.Calls(setClip)).ToArray();
         // A value below 1 covers both -1 (zero or several setters) and a setter with no
         // instruction before it.
-        int storeIndex = findsClip.Length == 1 ? code.IndexOf(findsClip[0]) : -1;
+        int storeIndex = clipSetters.Length == 1 ? code.IndexOf(clipSetters[0]) : -1;
         if (storeIndex < 1 || code[storeIndex - 1].opcode != OpCodes.Ldelem_Ref)
         { Plugin.Instance.Warn("Enemy sighting audio layout changed; retaining the stock stinger."); return code; }
         CodeInstruction replace = CodeInstruction.Call(typeof(EnemySightingAudioPatch), nameof(Resolve));

@@ -70,8 +70,8 @@ namespace BribeZa.Development
                 }
                 // True only when every emission pixel is grey within .001; GetPixels needs a
                 // readable Texture2D.
-                bool charge = ((Texture2D)bodyMaterial.GetTexture("_EmissionTexture")).GetPixels().All(c => Mathf.Abs(c.r - c.g) < .001f && Mathf.Abs(c.g - c.b) < .001f);
-                Plugin.Instance.InfoLog("BEAMER EXTRA: " + Extras(laser) + "; chargeNeutral=" + charge + "; chargeColor=" + bodyMaterial.GetColor("_EmissionColor"));
+                bool chargeNeutral = ((Texture2D)bodyMaterial.GetTexture("_EmissionTexture")).GetPixels().All(c => Mathf.Abs(c.r - c.g) < .001f && Mathf.Abs(c.g - c.b) < .001f);
+                Plugin.Instance.InfoLog("BEAMER EXTRA: " + Extras(laser) + "; chargeNeutral=" + chargeNeutral + "; chargeColor=" + bodyMaterial.GetColor("_EmissionColor"));
                 Plugin.Instance.RainbowLaser.Value = false;
                 // One animator update and one frame let the disabled effect clear before restore
                 // is checked.
@@ -133,10 +133,10 @@ namespace BribeZa.Development
                     Plugin.Instance.InfoLog("STAFF SPEED: idle=" + idleRate + "; firing=" + firingRate + "; idleAgain=" + backToIdle + "; continuous=" + continuous);
                     staff.transform.Find("Object/Mesh/GameObject").GetComponent<MeshRenderer>().GetPropertyBlock(block);
                     ParticleSystemRenderer swirl = staff.transform.Find("Object/Mesh/Staff/Particle Swirl").GetComponent<ParticleSystemRenderer>();
-                    MaterialPropertyBlock deep = new MaterialPropertyBlock();
-                    swirl.GetPropertyBlock(deep, 0);
+                    MaterialPropertyBlock swirlBlock = new MaterialPropertyBlock();
+                    swirl.GetPropertyBlock(swirlBlock, 0);
                     Plugin.Instance.InfoLog("STAFF EXTRA: " + Extras(staffLaser) + "; jewelTexture=" + (block.GetTexture("_EmissionMap") != null) +
-                        "; jewelColor=" + block.GetColor("_EmissionColor") + "; swirl=" + deep.HasColor(id));
+                        "; jewelColor=" + block.GetColor("_EmissionColor") + "; swirl=" + swirlBlock.HasColor(id));
                     Plugin.Instance.RainbowStaffLaser.Value = false;
                     yield return null;
                     bool staffRestored = true;

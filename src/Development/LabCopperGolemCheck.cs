@@ -182,9 +182,9 @@ internal static class LabCopperGolemCheck
 			animator.Play("Pickup Outro", 0, 0f);
 			// Waits up to 1.2 s for the controller to clear its target, which marks the release.
 			// The check demands under 0.5 s.
-			float released = Time.time;
-			while (valuableRef.GetValue(controller) is not null && Time.time - released < 1.2f) yield return null;
-			float elapsed = Time.time - released;
+			float waitStart = Time.time;
+			while (valuableRef.GetValue(controller) is not null && Time.time - waitStart < 1.2f) yield return null;
+			float elapsed = Time.time - waitStart;
 			if (effect) throwB = elapsed; else throwA = elapsed;
 			Check("native throw releases " + effect, valuableRef.GetValue(controller) is null && elapsed < 0.5f, new { elapsed, speed = valuable.rb.linearVelocity.magnitude });
 			valuable.rb.isKinematic = true;
@@ -258,12 +258,12 @@ internal static class LabCopperGolemCheck
 			mesh = deathParticles && deathParticles.mesh ? deathParticles.mesh.name : "missing",
 			active = owner && owner.gameObject.activeInHierarchy
 		});
-		var deathClip = FindGolemVoice("regular/death");
-		Check("native death plays Minecraft clip", deathClip && Mathf.Abs(deathClip.pitch - 1f) < .001f && deathClip.outputAudioMixerGroup?.name == "Sound Effects", deathClip ? deathClip.clip.name : "missing");
-		CheckVoiceGain("death source gain before native occlusion", deathClip, 0.6f);
+		var deathVoice = FindGolemVoice("regular/death");
+		Check("native death plays Minecraft clip", deathVoice && Mathf.Abs(deathVoice.pitch - 1f) < .001f && deathVoice.outputAudioMixerGroup?.name == "Sound Effects", deathVoice ? deathVoice.clip.name : "missing");
+		CheckVoiceGain("death source gain before native occlusion", deathVoice, 0.6f);
 		Check("death debris uses oxidized skin", deathParticles && deathParticles.sharedMaterial.mainTexture.name == "VBR oxidized_copper_golem");
 		yield return new WaitForSeconds(.8f);
-		Check("death voice survives body despawn", deathClip && deathClip.isPlaying && owner && !owner.gameObject.activeInHierarchy && deathClip.time > .8f, deathClip ? new { deathClip.time, length = deathClip.clip.length } : null);
+		Check("death voice survives body despawn", deathVoice && deathVoice.isPlaying && owner && !owner.gameObject.activeInHierarchy && deathVoice.time > .8f, deathVoice ? new { deathVoice.time, length = deathVoice.clip.length } : null);
 		Plugin.Instance.CopperGolemRugrat.Value = false;
 		yield return null;
 		yield return null;
@@ -281,8 +281,8 @@ internal static class LabCopperGolemCheck
 		Check("new spawn starts unoxidized", hunter && hunter.GetComponent<RugratAppearance>().Rig.Stage == 0);
 		if (!hunter) yield break;
 		PlayerAvatar.instance.Spawn(session.Map.Arena + Vector3.right * 4f + Vector3.back * 3f, Quaternion.Euler(0f, 180f, 0f), false);
-		var prefab2 = session.Valuables.First(x => x.PrefabName.IndexOf("Diamond", StringComparison.OrdinalIgnoreCase) >= 0 && x.PrefabName.IndexOf("Display", StringComparison.OrdinalIgnoreCase) < 0);
-		GameObject item = session.SpawnSample(prefab2, session.Map.Arena + Vector3.forward * 1.4f + Vector3.up * .3f, Quaternion.identity, false);
+		var diamondPrefab = session.Valuables.First(x => x.PrefabName.IndexOf("Diamond", StringComparison.OrdinalIgnoreCase) >= 0 && x.PrefabName.IndexOf("Display", StringComparison.OrdinalIgnoreCase) < 0);
+		GameObject item = session.SpawnSample(diamondPrefab, session.Map.Arena + Vector3.forward * 1.4f + Vector3.up * .3f, Quaternion.identity, false);
 		if (!item) throw new InvalidOperationException("Native diamond fixture could not spawn.");
 		yield return null;
 		PhysGrabObject itemBody = item.GetComponent<PhysGrabObject>();
@@ -294,15 +294,15 @@ internal static class LabCopperGolemCheck
 		Check("native fixture has visible valuables", visibleValuables > 0 && itemBody, new
 		{
 			visibleValuables,
-			fixture = prefab2.PrefabName,
+			fixture = diamondPrefab.PrefabName,
 			itemBody = itemBody ? itemBody.transform.position.ToString() : "destroyed",
 			player = PlayerAvatar.instance.transform.position.ToString()
 		});
 		AccessTools.Field(typeof(EnemyValuableThrower), "playerTarget").SetValue(hunter.controller, PlayerAvatar.instance);
 		// The private UpdateState is invoked to force Acquire. After that the native AI must pick
 		// up, hold and throw by itself within 25 s.
-		var acquire = AccessTools.Method(typeof(EnemyValuableThrower), "UpdateState");
-		acquire.Invoke(hunter.controller, [EnemyValuableThrower.State.Acquire]);
+		var updateState = AccessTools.Method(typeof(EnemyValuableThrower), "UpdateState");
+		updateState.Invoke(hunter.controller, [EnemyValuableThrower.State.Acquire]);
 		bool sawAcquire = false, sawHold = false, sawThrow = false, captured = false;
 		PhysGrabObject carriedItem = null;
 		float stop = Time.time + 25f;
@@ -495,9 +495,9 @@ internal static class LabCopperGolemCheck
 				animator.Play(state, 0, frame / 10f);
 				yield return new WaitForEndOfFrame();
 				var rig = binding.Rig;
-				bool left = ArmOverlapsHead(rig, rig.RightArm, 1), right = ArmOverlapsHead(rig, rig.LeftArm, -1);
-				if (left || right) overlaps.Add($"{state} at {frame / 10f}: head={rig.Head.localEulerAngles}, right={rig.RightArm.localEulerAngles}, left={rig.LeftArm.localEulerAngles}");
-				clear &= !left && !right;
+				bool rightOverlaps = ArmOverlapsHead(rig, rig.RightArm, 1), leftOverlaps = ArmOverlapsHead(rig, rig.LeftArm, -1);
+				if (rightOverlaps || leftOverlaps) overlaps.Add($"{state} at {frame / 10f}: head={rig.Head.localEulerAngles}, right={rig.RightArm.localEulerAngles}, left={rig.LeftArm.localEulerAngles}");
+				clear &= !rightOverlaps && !leftOverlaps;
 				// A point near each hand must stay over 4 units to its own side of the body. Right
 				// is positive x.
 				outward &= rig.Body.InverseTransformPoint(rig.RightArm.TransformPoint(new Vector3(1.5f, -9f, 0f))).x > 4f
@@ -548,9 +548,9 @@ internal static class LabCopperGolemCheck
 		}
 		foreach (Vector3 axis in armAxes) if (Separated(axis)) return false;
 		foreach (Vector3 axis in headAxes) if (Separated(axis)) return false;
-		foreach (Vector3 pair in armAxes)
-			foreach (Vector3 edge in headAxes)
-				if (Separated(Vector3.Cross(pair, edge))) return false;
+		foreach (Vector3 armAxis in armAxes)
+			foreach (Vector3 headAxis in headAxes)
+				if (Separated(Vector3.Cross(armAxis, headAxis))) return false;
 		return true;
 	}
 

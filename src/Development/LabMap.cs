@@ -120,7 +120,7 @@ namespace BribeZa.Development
                 point.transform.position = i==0 ? new Vector3(11,0,7) : Rooms[3].Center+new Vector3(0,0,3); point.transform.rotation=Quaternion.identity;
                 // The RoundDirector count and list are reduced with each disabled point, so round
                 // accounting only sees the two active points.
-                if (i>1) { point.gameObject.SetActive(false); FieldInfo n=AccessTools.Field(typeof(RoundDirector),"extractionPoints"); n.SetValue(RoundDirector.instance,(int)n.GetValue(RoundDirector.instance)-1);
+                if (i>1) { point.gameObject.SetActive(false); FieldInfo extractionPointsField=AccessTools.Field(typeof(RoundDirector),"extractionPoints"); extractionPointsField.SetValue(RoundDirector.instance,(int)extractionPointsField.GetValue(RoundDirector.instance)-1);
                     ((List<GameObject>)AccessTools.Field(typeof(RoundDirector),"extractionPointList").GetValue(RoundDirector.instance)).Remove(point.gameObject); }
                 // Only the lab point is marked as outside the start room. The hub point keeps the
                 // native flag.

@@ -187,18 +187,18 @@ namespace BribeZa.Development
         {
             yield return new WaitForSeconds(2);
             LabDummy dummy = Map.Dummy;
-            GameObject hit = new GameObject("VBR dummy weapon fixture");
+            GameObject fixture = new GameObject("VBR dummy weapon fixture");
             // The fixture stays inactive while its HurtCollider is configured. Each
             // SetActive(true) below opens one timed overlap window.
-            hit.SetActive(false);
-            hit.transform.position = dummy.transform.position + Vector3.up * 1.7f;
-            hit.AddComponent<BoxCollider>().size = Vector3.one * .8f;
-            HurtCollider hurt = hit.AddComponent<HurtCollider>();
+            fixture.SetActive(false);
+            fixture.transform.position = dummy.transform.position + Vector3.up * 1.7f;
+            fixture.AddComponent<BoxCollider>().size = Vector3.one * .8f;
+            HurtCollider hurt = fixture.AddComponent<HurtCollider>();
             hurt.enemyKill = false; hurt.enemyStun = false; hurt.enemyDamage = 25;
             hurt.enemyDamageCooldown = .2f; hurt.playerLogic = false; hurt.physLogic = false;
-            hit.SetActive(true);
+            fixture.SetActive(true);
             yield return new WaitForSeconds(.6f);
-            hit.SetActive(false);
+            fixture.SetActive(false);
             Plugin.Instance.InfoLog($"LAB DUMMY CHECK: weapon overlap hits={dummy.Hits}; last={dummy.LastDamage}; total={dummy.TotalDamage}; hasHealth={dummy.Target.GetComponent<EnemyHealth>() != null}");
             // A 2000 damage hit checks that lethal damage is recorded while the dummy's target
             // stays active.
@@ -208,11 +208,11 @@ namespace BribeZa.Development
             // The second window uses stun only with zero damage, so TotalDamage should not grow.
             hurt.enemyDamage = 0;
             hurt.enemyStun = true;
-            hit.SetActive(true);
+            fixture.SetActive(true);
             yield return new WaitForSeconds(.4f);
-            hit.SetActive(false);
+            fixture.SetActive(false);
             Plugin.Instance.InfoLog($"LAB DUMMY CHECK: stun hits={dummy.Hits}; damage={dummy.TotalDamage}");
-            Object.Destroy(hit);
+            Object.Destroy(fixture);
             dummy.Reset();
             Plugin.Instance.InfoLog($"LAB DUMMY CHECK: reset={dummy.Hits == 0 && dummy.TotalDamage == 0}; position={dummy.transform.position}");
             Exit();
@@ -248,8 +248,8 @@ namespace BribeZa.Development
                                 if (field.FieldType == typeof(EnemyGnomeVoice) && field.GetValue(script) is EnemyGnomeVoice voice)
                                 {
                                     voices++;
-                                    LabEnemyVariant value = LabEnemyVariant.Owner(voice);
-                                    if (value && value.Halloween == halloween) mapped++;
+                                    LabEnemyVariant owner = LabEnemyVariant.Owner(voice);
+                                    if (owner && owner.Halloween == halloween) mapped++;
                                 }
                         }
                     Plugin.Instance.InfoLog($"LAB VARIANT CHECK: {name}; halloween={halloween}; roots={roots}; voices={voices}; mapped={mapped}; scopeRestored={!LabEnemyEventScope.Override.HasValue}");

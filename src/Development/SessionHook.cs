@@ -52,10 +52,10 @@ namespace BribeZa.Development
             if(!source||!clip)return;
             // Checked every frame, so toggling the Music setting or leaving the Main state starts
             // or stops playback immediately.
-            bool inGeneratedMap=LabSession.InMap && LevelGenerator.Instance && LevelGenerator.Instance.Generated
+            bool wantsPlayback=LabSession.InMap && LevelGenerator.Instance && LevelGenerator.Instance.Generated
                 && GameDirector.instance && GameDirector.instance.currentState==GameDirector.gameState.Main && Plugin.Instance.Music.Value;
-            if(inGeneratedMap&&!source.isPlaying)source.Play();
-            else if(!inGeneratedMap&&source.isPlaying)source.Stop();
+            if(wantsPlayback&&!source.isPlaying)source.Play();
+            else if(!wantsPlayback&&source.isPlaying)source.Stop();
         }
         private void ReleaseRequest(){request?.Dispose();request=null;}
         private void OnDisable(){if(source)source.Stop();}

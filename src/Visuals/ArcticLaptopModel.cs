@@ -101,11 +101,11 @@ internal sealed class ArcticLaptopModel : MonoBehaviour
                 Texture2D emission = Textures[3];
                 // This copy is sRGB and readable, so .linear converts the stored gamma colours
                 // before scaling.
-                var base8 = new Texture2D(2, 2, TextureFormat.RGBA32, false, false);
+                var readableEmission = new Texture2D(2, 2, TextureFormat.RGBA32, false, false);
                 try
                 {
-                    base8.LoadImage(File.ReadAllBytes(Path.Combine(directory, "emission.png")));
-                    Color[] pixels = base8.GetPixels();
+                    readableEmission.LoadImage(File.ReadAllBytes(Path.Combine(directory, "emission.png")));
+                    Color[] pixels = readableEmission.GetPixels();
                     Color[] maskPixels = mask.GetPixels();
                     // The mask and the emission image are combined index by index, so their pixel
                     // counts must match.
@@ -124,7 +124,7 @@ internal sealed class ArcticLaptopModel : MonoBehaviour
                     rgb.SetPixels(pixels); rgb.Apply(true, true);
                     finish.SetTexture("_EmissionMap", rgb);
                 }
-                finally { UnityEngine.Object.Destroy(base8); }
+                finally { UnityEngine.Object.Destroy(readableEmission); }
             }
             finally { UnityEngine.Object.Destroy(mask); }
             // White leaves the maps' own values unchanged.

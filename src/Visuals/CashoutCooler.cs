@@ -238,12 +238,12 @@ internal sealed class CashoutCooler : MonoBehaviour
         }
 
         var vertexCount = reader.ReadInt32();
-        var triangleCount = reader.ReadInt32();
+        var indexCount = reader.ReadInt32();
         // The file holds a 12-byte header, then 32 bytes per vertex (eight floats) and 2 bytes per
         // index. For example, 4 vertices and 6 indices give 12 + 128 + 12 = 152 bytes. Indices are
         // 16-bit, which caps the vertex count.
-        if (vertexCount is < 3 or > 65535 || triangleCount < 3 || triangleCount % 3 != 0 ||
-            reader.BaseStream.Length != 12L + 32L * vertexCount + 2L * triangleCount)
+        if (vertexCount is < 3 or > 65535 || indexCount < 3 || indexCount % 3 != 0 ||
+            reader.BaseStream.Length != 12L + 32L * vertexCount + 2L * indexCount)
         {
             throw new InvalidDataException("Invalid Cashout mesh size.");
         }
@@ -258,8 +258,8 @@ internal sealed class CashoutCooler : MonoBehaviour
             uvs[i] = new Vector2(reader.ReadSingle(), reader.ReadSingle());
         }
 
-        var triangles = new int[triangleCount];
-        for (var i = 0; i < triangleCount; i++)
+        var triangles = new int[indexCount];
+        for (var i = 0; i < indexCount; i++)
         {
             triangles[i] = reader.ReadUInt16();
             if (triangles[i] >= vertexCount)

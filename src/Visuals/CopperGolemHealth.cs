@@ -32,9 +32,9 @@ namespace BribeZa.Visuals
             // Compares four times health with the maximum. At max 100: above 75 gives stage 0, 51
             // to 75 gives 1, 26 to 50 gives 2, and 25 or less gives 3. A current below 0 counts as
             // 0, a maximum below 1 counts as 1, and long keeps the product from overflowing.
-            long milliThirds = Math.Max(0, current) * 4L;
+            long fourTimesHealth = Math.Max(0, current) * 4L;
             long divisor = Math.Max(1, maximum);
-            return milliThirds > divisor * 3 ? 0 : milliThirds > divisor * 2 ? 1 : milliThirds > divisor ? 2 : 3;
+            return fourTimesHealth > divisor * 3 ? 0 : fourTimesHealth > divisor * 2 ? 1 : fourTimesHealth > divisor ? 2 : 3;
         }
         internal int Stage
         {

@@ -80,14 +80,14 @@ internal sealed class FortniteChestFlow : MonoBehaviour
         wakeObject.SetActive(false);
         wakeObject.transform.SetParent(transform, false);
         wake = wakeObject.AddComponent<ParticleSystem>();
-        ParticleSystem.MainModule main0 = wake.main;
-        main0.playOnAwake = false;
+        ParticleSystem.MainModule mainModule = wake.main;
+        mainModule.playOnAwake = false;
         // World space leaves emitted haze behind as the chest moves. That is why teleports clear
         // it.
-        main0.simulationSpace = ParticleSystemSimulationSpace.World;
-        main0.scalingMode = ParticleSystemScalingMode.Shape;
-        main0.maxParticles = 128;
-        main0.cullingMode = ParticleSystemCullingMode.AlwaysSimulate;
+        mainModule.simulationSpace = ParticleSystemSimulationSpace.World;
+        mainModule.scalingMode = ParticleSystemScalingMode.Shape;
+        mainModule.maxParticles = 128;
+        mainModule.cullingMode = ParticleSystemCullingMode.AlwaysSimulate;
         ParticleSystem.EmissionModule emitter = wake.emission;
         // Emission and shape are off: particles come only from Emit in LateUpdate, at chosen
         // vertices.
@@ -279,26 +279,26 @@ internal sealed class FortniteChestFlow : MonoBehaviour
             Vector3 target = transform.TransformPoint(authored[i] + motion);
             // Vertices with uv.y up to 0.22 follow with no delay. Those at 0.65 and above lag by
             // the full 0.65 s.
-            float snag = Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(.22f, .65f, authoredUV[i].y));
-            PastPose(snag * .65f, out Vector3 pastPosition, out Quaternion pastRotation);
+            float lag = Mathf.SmoothStep(0f, 1f, Mathf.InverseLerp(.22f, .65f, authoredUV[i].y));
+            PastPose(lag * .65f, out Vector3 pastPosition, out Quaternion pastRotation);
             // Follow the rigid delayed pose, then add only a cosmetic, limited
             // local lag and turbulence, mostly at the swept front.
             pastPosition = transform.position + Vector3.ClampMagnitude(pastPosition - transform.position, .65f * scale);
             Vector3 frontPivot = new(Mathf.Clamp(authored[i].x, -.40f, .40f), .40f, -.22f);
-            Vector3 frontTax = authored[i] + motion - frontPivot;
+            Vector3 frontOffset = authored[i] + motion - frontPivot;
             // 0 when the delayed up axis is upright, 1 when it is horizontal or beyond.
-            float rimTax = 1f - Mathf.Clamp01(Vector3.Dot(pastRotation * Vector3.up, Vector3.up));
-            float rimExtent = snag * rimTax;
+            float tilt = 1f - Mathf.Clamp01(Vector3.Dot(pastRotation * Vector3.up, Vector3.up));
+            float tiltBlend = lag * tilt;
             // As the delayed pose tilts, the vertical part of the offset stays world-up instead of
             // turning with it.
-            Vector3 laggedOffset = pastRotation * new Vector3(frontTax.x, frontTax.y * (1f - rimExtent), frontTax.z) + Vector3.up * (frontTax.y * rimExtent);
+            Vector3 laggedOffset = pastRotation * new Vector3(frontOffset.x, frontOffset.y * (1f - tiltBlend), frontOffset.z) + Vector3.up * (frontOffset.y * tiltBlend);
             float noiseTime = Time.time * .65f;
             Vector3 noise = new Vector3(
                 Mathf.PerlinNoise(authoredUV[i].x * 3f + noiseTime, authoredUV[i].y * 3f) - .5f,
                 Mathf.PerlinNoise(authoredUV[i].x * 3f, authoredUV[i].y * 3f + noiseTime) - .5f,
-                Mathf.PerlinNoise(authoredUV[i].x * 3f - noiseTime, authoredUV[i].y * 3f + 2f) - .5f) * ((.012f + rimTax * .04f) * raise);
+                Mathf.PerlinNoise(authoredUV[i].x * 3f - noiseTime, authoredUV[i].y * 3f + 2f) - .5f) * ((.012f + tilt * .04f) * raise);
             Vector3 softenedTarget = pastPosition + (pastRotation * frontPivot + laggedOffset + noise) * scale;
-            target = Vector3.Lerp(target, softenedTarget, snag);
+            target = Vector3.Lerp(target, softenedTarget, lag);
             // Base vertices settle fast (rate 38), upper vertices slowly (rate 11). The exp form
             // keeps the blend frame-rate independent.
             float response = Mathf.Lerp(38f, 11f, raise);

@@ -47,12 +47,12 @@ namespace BribeZa.Visuals
         /// </summary>
         internal static void Bind(ItemCartLaser owner)
         {
-            var owned = owner.GetComponent<ItemCartCannonMain>();
-            if (!owned || owner.GetComponent<FountainCartAccents>()) return;
+            var cannon = owner.GetComponent<ItemCartCannonMain>();
+            if (!cannon || owner.GetComponent<FountainCartAccents>()) return;
             var component = owner.gameObject.AddComponent<FountainCartAccents>();
-            component.cannon = owned;
+            component.cannon = cannon;
             component.muzzle = owner.muzzleTransform;
-            component.poweredTint = Emissive(owned.mainMesh, owned.mainOnColor);
+            component.poweredTint = Emissive(cannon.mainMesh, cannon.mainOnColor);
             // Protect only the panels' native emission. Their body color follows the same
             // charge gauge in vanilla, so retinting unconditionally would also recolor metal.
             foreach (var hatch in new[]

@@ -76,12 +76,12 @@ namespace BribeZa.Visuals
         {
             // Positions are computed in world space, then mapped into the renderer's local space
             // so its own transform is not applied twice.
-            var world = swirl.transform.worldToLocalMatrix;
+            var worldToLocal = swirl.transform.worldToLocalMatrix;
             for (int i = 0; i < MoteCount; i++) {
                 var (phase, speed, offset, radius, size) = motes[i];
                 // Fade each speck in with a small stagger.
-                var exitStart = phase * 0.22f;
-                var visibility = Mathf.SmoothStep(0f, 1f, (elapsed - exitStart) / 0.14f);
+                var fadeInStart = phase * 0.22f;
+                var visibility = Mathf.SmoothStep(0f, 1f, (elapsed - fadeInStart) / 0.14f);
                 var life = Mathf.Repeat(phase + elapsed * speed, 1f);
                 // pulse is 0 when life wraps at 0 and 1, so a mote restarts at zero size instead
                 // of jumping visibly.
@@ -97,7 +97,7 @@ namespace BribeZa.Visuals
                     muzzle.forward * (0.2f * (1f - life) + tremor * 0.035f);
                 var half = size * pulse * visibility;
                 for (int j = 0; j < MoteAxes.Length; j++)
-                    vertices[i * MoteAxes.Length + j] = world.MultiplyPoint3x4(position + MoteAxes[j] * half);
+                    vertices[i * MoteAxes.Length + j] = worldToLocal.MultiplyPoint3x4(position + MoteAxes[j] * half);
             }
             mesh.SetVertices(vertices);
             // Bounds are recomputed so culling follows the moving motes.

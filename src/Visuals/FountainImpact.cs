@@ -132,15 +132,15 @@ namespace BribeZa.Visuals
                 for (int u = 0; u < Longitudes; u++) {
                     var theta = Mathf.PI * 2f * u / Longitudes;
                     var normal = new Vector3(radius * Mathf.Cos(theta), height, radius * Mathf.Sin(theta));
-                    var outer = v * Longitudes + u; vertices[outer] = normal * Radius;
-                    vertices[Half + outer] = normal * (Radius + Outline);
+                    var index = v * Longitudes + u; vertices[index] = normal * Radius;
+                    vertices[Half + index] = normal * (Radius + Outline);
                     if (v == Latitudes - 1) continue;
                     // Wraps the last column (u = 23) back to column 0 to close the ring.
                     var right = v * Longitudes + (u + 1) % Longitudes;
-                    DarkFountainBeam.AddFace(triangles, outer, outer + Longitudes, right + Longitudes, right);
+                    DarkFountainBeam.AddFace(triangles, index, index + Longitudes, right + Longitudes, right);
                     // The outer shell is wound opposite to the inner sphere.
                     DarkFountainBeam.AddFace(triangles, Half + right, Half + right + Longitudes,
-                        Half + outer + Longitudes, Half + outer);
+                        Half + index + Longitudes, Half + index);
                 }
             }
             var result = new Mesh { name = "Dark Fountain impact mesh", vertices = vertices, uv = uv };

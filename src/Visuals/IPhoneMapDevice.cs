@@ -253,7 +253,7 @@ internal sealed class IPhoneMapDevice : MonoBehaviour
         }
         // A running Live View camera owns the render cadence. Otherwise the
         // screen is re-rendered on a throttle while the device is visible.
-        bool cameraOwnsScreen = SourceView && SourceView.RefreshRate != null && SourceView.RefreshRate.Active;
+        bool cameraOwnsScreen = SourceView && SourceView.Refresh != null && SourceView.Refresh.Active;
         // Throttled to one render per 0.05 s (at most 20 per second) on unscaled time, so it keeps
         // running when the time scale is zero.
         if (deviceApplied && !cameraOwnsScreen && owner.VisualTransform.gameObject.activeInHierarchy && Time.unscaledTime - renderTime >= 0.05f) RenderScreen();

@@ -167,12 +167,12 @@ internal sealed class IPhoneMapGrip : System.IDisposable
             Vector3 localCap = new(wrist - (right ? 0.0047f : -0.0047f), bounds.center.y, bounds.center.z);
             Vector3 authoredGrip = new Vector3(-side * 0.14f, 0.98f, -cameraSide * 0.12f).normalized;
             Quaternion align = Quaternion.FromToRotation(localAxis, authoredGrip);
-            Vector3 beat = new(side * 0.0415f, -0.052f, cameraSide * 0.005f);
+            Vector3 gripPoint = new(side * 0.0415f, -0.052f, cameraSide * 0.005f);
             transform.localRotation = align;
             transform.localScale = Vector3.one * 0.32f;
             // Offsets the pivot so the rotated cap, scaled by 0.32 like the mesh, lands exactly on
-            // the beat point.
-            transform.localPosition = beat - align * localCap * 0.32f;
+            // the grip point.
+            transform.localPosition = gripPoint - align * localCap * 0.32f;
         }
 
         internal void Hide()

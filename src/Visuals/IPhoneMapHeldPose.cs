@@ -93,17 +93,17 @@ internal sealed class IPhoneMapHeldPose
         Vector3 leftGrip = leftTransform.TransformPoint(new Vector3(leftMesh.min.x + 0.005f, leftMesh.center.y, leftMesh.center.z));
         Vector3 leftPivot = leftTransform.position;
         // The same spot mirrored onto the opposite edge, where the left hand holds the phone.
-        Vector3 openPhonePinnedSpot = phone.TransformPoint(new Vector3(-pinnedSpot.x, pinnedSpot.y, pinnedSpot.z));
+        Vector3 mirroredPinnedSpot = phone.TransformPoint(new Vector3(-pinnedSpot.x, pinnedSpot.y, pinnedSpot.z));
         Vector3 currentGrip = leftGrip - leftPivot;
-        Vector3 bikiniTarget = openPhonePinnedSpot - leftPivot;
+        Vector3 targetGrip = mirroredPinnedSpot - leftPivot;
         // A squared length of 0.0001 is a 0.01 length; shorter vectors give no usable direction or
         // scale ratio.
-        if (currentGrip.sqrMagnitude < 0.0001f || bikiniTarget.sqrMagnitude < 0.0001f) return;
+        if (currentGrip.sqrMagnitude < 0.0001f || targetGrip.sqrMagnitude < 0.0001f) return;
 
-        leftTransform.rotation = Quaternion.FromToRotation(currentGrip, bikiniTarget) * leftTransform.rotation;
+        leftTransform.rotation = Quaternion.FromToRotation(currentGrip, targetGrip) * leftTransform.rotation;
         // Stretch along local x by the length ratio, e.g. target 0.3 over grip 0.2 gives 1.5,
         // while 0.5 over 0.2 clamps 2.5 to 1.8.
-        float forearmScale = Mathf.Clamp(bikiniTarget.magnitude / currentGrip.magnitude, 0.5f, 1.8f);
+        float forearmScale = Mathf.Clamp(targetGrip.magnitude / currentGrip.magnitude, 0.5f, 1.8f);
         leftTransform.localScale = Vector3.Scale(baseScale, new Vector3(forearmScale, 1f, 1f));
         // Remembered so RestoreLeft can tell whether anything else has since overwritten the pose.
         appliedRotation = leftTransform.localRotation;

@@ -65,9 +65,9 @@ internal sealed class IPhoneMapRefresh
         {
             // In shop, arena and lobby the follower sits at the overlay origin plus offset, with
             // no player position or rotation.
-            bool visibleRole = !SemiFunc.RunIsShop() && !SemiFunc.RunIsArena() && !SemiFunc.RunIsLobby();
-            follower.transform.position = map.OverLayerParent.position + Offset(follower) + (visibleRole ? player.position * map.Scale : Vector3.zero);
-            follower.transform.rotation = visibleRole ? player.rotation : Quaternion.identity;
+            bool tracksPlayer = !SemiFunc.RunIsShop() && !SemiFunc.RunIsArena() && !SemiFunc.RunIsLobby();
+            follower.transform.position = map.OverLayerParent.position + Offset(follower) + (tracksPlayer ? player.position * map.Scale : Vector3.zero);
+            follower.transform.rotation = tracksPlayer ? player.rotation : Quaternion.identity;
             Vector3 local = follower.transform.localPosition;
             // Local height is forced to zero so the follower stays in the map plane.
             follower.transform.localPosition = new Vector3(local.x, 0f, local.z);
@@ -114,7 +114,7 @@ internal static class IPhoneMapRefreshHook
         // A default state has Applied false, so Postfix leaves other schedulers and inactive
         // frames alone.
         __state = default;
-        IPhoneMapRefresh refresh = IPhoneMapView.Current ? IPhoneMapView.Current.RefreshRate : null;
+        IPhoneMapRefresh refresh = IPhoneMapView.Current ? IPhoneMapView.Current.Refresh : null;
         if (refresh == null || !refresh.Active || refresh.Scheduler != __instance) return;
         refresh.PrepareFrame();
         // Rate and timer are saved before zeroing so Postfix can put back the exact native
@@ -156,10 +156,10 @@ internal static class IPhoneMapMarkerHooks
 
     private static void Postfix(Map __instance)
     {
-        // Only maps carrying the view are tracked; RefreshRate is null when Bind kept the native
+        // Only maps carrying the view are tracked; Refresh is null when Bind kept the native
         // refresh.
-        IPhoneMapView finite = __instance.GetComponent<IPhoneMapView>();
-        if (finite) finite.RefreshRate?.MarkMarkersDirty();
+        IPhoneMapView view = __instance.GetComponent<IPhoneMapView>();
+        if (view) view.Refresh?.MarkMarkersDirty();
     }
 
 }

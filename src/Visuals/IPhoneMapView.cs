@@ -25,7 +25,7 @@ sealed class IPhoneMapView : MonoBehaviour
     Color originalPlayerArrowColor;
     Vector3 originalPlayerArrowScale;
     bool dirty = true, styled, portrait;
-    internal IPhoneMapRefresh RefreshRate;
+    internal IPhoneMapRefresh Refresh;
     /// <summary>
     /// Uses the portrait texture only while portrait mode is on and that texture exists. Otherwise
     /// it uses the camera's own texture.
@@ -53,7 +53,7 @@ sealed class IPhoneMapView : MonoBehaviour
             view.originalTarget = camera.targetTexture;
             view.originalSize = camera.orthographicSize;
             view.originalAspect = camera.aspect;
-            view.RefreshRate = IPhoneMapRefresh.Bind(instance, camera);
+            view.Refresh = IPhoneMapRefresh.Bind(instance, camera);
             if (instance.PlayerGraphicTransform && instance.PlayerGraphicTransform.TryGetComponent(out SpriteRenderer arrow) &&
                 arrow.sprite && arrow.sprite.name == "Map Player")
             {
@@ -75,7 +75,7 @@ sealed class IPhoneMapView : MonoBehaviour
             }
         }
         Current = view;
-        view.RefreshRate?.SetEnabled(style || phone);
+        view.Refresh?.SetEnabled(style || phone);
         // Portrait is only ever applied together with the style.
         view.Apply(style, style && phone);
         return view;
@@ -215,7 +215,7 @@ sealed class IPhoneMapView : MonoBehaviour
     /// </summary>
     void OnDestroy()
     {
-        RefreshRate?.SetEnabled(false);
+        Refresh?.SetEnabled(false);
         if (playerArrow)
         {
             playerArrow.color = originalPlayerArrowColor;
@@ -243,7 +243,7 @@ sealed class IPhoneMapView : MonoBehaviour
     {
         if (Current)
         {
-            Current.RefreshRate?.SetEnabled(false);
+            Current.Refresh?.SetEnabled(false);
             // Destroy is deferred to the end of the frame, so the map is restored here straight
             // away.
             Current.Apply(false, false);

@@ -83,10 +83,10 @@ internal static class BigButtonPatch
     private static void Postfix(MenuBigButton __instance)
     {
         if (!VisualTheme.Enabled) return;
-        var mainLabel = __instance.mainButtonBG;
-        var backgroundLabel = __instance.behindButtonBG;
-        if (mainLabel) mainLabel.color = ThemePalette.Accent(mainLabel.color);
-        if (backgroundLabel) backgroundLabel.color = ThemePalette.Accent(backgroundLabel.color);
+        var mainBackground = __instance.mainButtonBG;
+        var behindBackground = __instance.behindButtonBG;
+        if (mainBackground) mainBackground.color = ThemePalette.Accent(mainBackground.color);
+        if (behindBackground) behindBackground.color = ThemePalette.Accent(behindBackground.color);
     }
 }
 

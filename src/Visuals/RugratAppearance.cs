@@ -122,14 +122,14 @@ internal sealed class RugratAppearance : MonoBehaviour
         // stacks on top of it.
         rig.ResetPose();
         replacement.transform.localPosition = restPosition;
-        bool idle = current.IsName("Pickup Idle") || current.IsName("Pickup Move") || current.IsName("Pickup Move Slow") || current.IsName("Pickup Jump") || current.IsName("Pickup Fall") || current.IsName("Pickup Land") || state == EnemyValuableThrower.State.ItemPointMove;
+        bool carrying = current.IsName("Pickup Idle") || current.IsName("Pickup Move") || current.IsName("Pickup Move Slow") || current.IsName("Pickup Jump") || current.IsName("Pickup Fall") || current.IsName("Pickup Land") || state == EnemyValuableThrower.State.ItemPointMove;
         bool carryGet = current.IsName("Pickup Intro");
         bool dropOut = current.IsName("Pickup Outro");
         // normalizedTime goes past 1 on looping states. The clamped value drives the one-shot
         // poses.
         float progress = Mathf.Clamp01(current.normalizedTime);
         bool walking = new Vector2(Velocity(physical).x, Velocity(physical).z).magnitude > 0.2f;
-        bool restIdle = !dead && !stunned && !idle && !carryGet && !dropOut && (current.IsName("Idle") || current.IsName("Move") || current.IsName("Move Slow"));
+        bool restIdle = !dead && !stunned && !carrying && !carryGet && !dropOut && (current.IsName("Idle") || current.IsName("Move") || current.IsName("Move Slow"));
         float spinProgress = UpdateIdleSpin(restIdle, throwFrozen);
         if (dead | stunned)
         {
@@ -155,7 +155,7 @@ internal sealed class RugratAppearance : MonoBehaviour
             rig.SetRotation(rig.Body, new Vector3(progress < sequenceStart ? -10f : 12f * (1f - progress), 0f, 0f));
         }
         else if (carryGet) rig.Apply(CopperGolemAnimations.Clip.ItemGet, Mathf.Min(2.9999f, progress * 3f));
-        else if (idle || state == EnemyValuableThrower.State.ItemPointMove)
+        else if (carrying || state == EnemyValuableThrower.State.ItemPointMove)
         {
             // Left unclamped so the walk keeps advancing across animator loops.
             if (walking) rig.Apply(CopperGolemAnimations.Clip.WalkItem, current.normalizedTime * 0.8333333f);
@@ -184,10 +184,10 @@ internal sealed class RugratAppearance : MonoBehaviour
         rig.ApplyPose();
         // Runs after ApplyPose and writes the arm transforms directly. 0.41071427 matches
         // sequenceStart, so the arms stay raised only in the first part of the drop-out.
-        if (!stunned && !dead && (idle || carryGet || (dropOut && progress < 0.41071427f)))
+        if (!stunned && !dead && (carrying || carryGet || (dropOut && progress < 0.41071427f)))
         {
             // Full weight while carrying and dropping out; eased in over Pickup Intro.
-            float blend = idle || dropOut ? 1f : Mathf.SmoothStep(0f, 1f, progress);
+            float blend = carrying || dropOut ? 1f : Mathf.SmoothStep(0f, 1f, progress);
             RaiseCarryArm(rig.RightArm, 1f, blend);
             RaiseCarryArm(rig.LeftArm, -1f, blend);
         }

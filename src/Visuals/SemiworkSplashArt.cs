@@ -40,10 +40,10 @@ internal sealed class SemiworkSplashArt : MonoBehaviour
         try
         {
             replacement = new Texture2D(2, 2, TextureFormat.RGBA32, false);
-            string texture = Path.Combine(Plugin.Instance.ModDirectory, "textures", "semiwork_splash.png");
+            string path = Path.Combine(Plugin.Instance.ModDirectory, "textures", "semiwork_splash.png");
             // The second argument makes the texture non-readable after upload. On failure the
             // texture is destroyed and the stock image is left untouched.
-            if (!replacement.LoadImage(File.ReadAllBytes(texture), true))
+            if (!replacement.LoadImage(File.ReadAllBytes(path), true))
                 throw new InvalidDataException("PNG decoding failed");
             replacement.name = "VBR/semiwork_splash.png";
             replacement.wrapMode = TextureWrapMode.Clamp;

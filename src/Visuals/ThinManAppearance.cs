@@ -117,10 +117,10 @@ namespace BribeZa.Visuals
             strikeOpen = exerting ? 1f
                 : Mathf.MoveTowards(strikeOpen, 0f, 5f * Time.deltaTime);
             var opening = Mathf.Max(strikeOpen, Mathf.Clamp01(controller.tentacleLerp));
-            var opening_degrees = 5f * opening;
+            var lift = 5f * opening;
             // At full opening parts[0] sits at y = 18 and parts[1] drops by 5.
-            parts[0].localPosition = new Vector3(0f, 13f + opening_degrees, 0f);
-            parts[1].localPosition = Vector3.down * opening_degrees;
+            parts[0].localPosition = new Vector3(0f, 13f + lift, 0f);
+            parts[1].localPosition = Vector3.down * lift;
             // Shake is full in every attack state, otherwise it scales with the opening. A
             // strength of 0 puts the model back at rest.
             ApplyShake(attacking ? 1f : opening);
