@@ -202,7 +202,7 @@ namespace BribeZa
             SceneManager.sceneLoaded += SceneLoaded;
             Application.quitting += Quitting;
             StartCoroutine(Initialize());
-            Logger.LogInfo("BribeZa 0.1.3: fresh implementation; Unity " + Application.unityVersion + ". Assets: " + ModDirectory);
+            Logger.LogInfo("BribeZa " + Version + ": fresh implementation; Unity " + Application.unityVersion + ". Assets: " + ModDirectory);
         }
 
         /// <summary>

@@ -61,7 +61,7 @@ internal sealed class ArcticComputerModel : MonoBehaviour
             var normal = new Texture2D(2, 2, TextureFormat.RGBA32, false, true) { name = "VBR Gaming PC neutral normal", filterMode = FilterMode.Point }; Textures[3] = normal; Color flat = new(.5f, .5f, 1f, 1f); normal.SetPixels(new[] { flat, flat, flat, flat }); normal.Apply(false, true); finish.SetTexture("_BumpMap", normal); finish.SetFloat("_BumpScale", 1f); finish.EnableKeyword("_NORMALMAP");
             // Setting _Mode alone does not reconfigure the Standard shader at runtime, so blend
             // factors, depth writes, render type, queue and keywords are set to opaque by hand.
-            finish.SetFloat("_Mode", 0f); finish.SetInt("_SrcBlend", 1); finish.SetInt("_DstBlend", 0); finish.SetInt("_ZWrite", 1); finish.SetOverrideTag("RenderType", "Opaque"); finish.renderQueue = (int)UnityEngine.Rendering.RenderQueue.Geometry;
+            finish.SetFloat("_Mode", 0f); finish.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.One); finish.SetInt("_DstBlend", (int)UnityEngine.Rendering.BlendMode.Zero); finish.SetInt("_ZWrite", 1); finish.SetOverrideTag("RenderType", "Opaque"); finish.renderQueue = (int)UnityEngine.Rendering.RenderQueue.Geometry;
             // An emission colour above 1 makes the emission map glow at 2.5 times its stored
             // brightness.
             finish.DisableKeyword("_ALPHATEST_ON"); finish.DisableKeyword("_ALPHABLEND_ON"); finish.DisableKeyword("_ALPHAPREMULTIPLY_ON"); finish.EnableKeyword("_METALLICGLOSSMAP"); finish.SetColor("_EmissionColor", new Color(2.5f, 2.5f, 2.5f, 1f)); finish.EnableKeyword("_EMISSION"); }

@@ -12,7 +12,7 @@ internal sealed class DarkFountainBeam : MonoBehaviour {
     /// per cross-section for 161 cross-sections, which is 966. The buffer holds the core, then the
     /// ghost shell, then ribbon 0, then ribbon 1.
     /// </summary>
-    private const int CoreVertices = CoreSides * 6, RibbonStride = 6, RibbonVertices = (Segments + 1) * RibbonStride;
+    private const int CoreVertices = CoreSides * CoreRings, RibbonStride = 6, RibbonVertices = (Segments + 1) * RibbonStride;
     /// <summary>
     /// These are the texel centres of the 2x1 point-filtered palette. BlackUv reads the black texel
     /// and WhiteUv reads the 0.7 grey texel, which is then scaled by EmissionGain.

@@ -266,7 +266,7 @@ namespace BribeZa.Visuals
             // 16 model units make one block, scaled by the root's world y scale, and the offsets
             // below are in blocks. Positions are fixed in world space at spawn, so particles don't
             // follow the model afterwards.
-            float blockSize = modelRoot.lossyScale.y * 16f;
+            float blockSize = modelRoot.lossyScale.y * EndermanModel.UnitsPerBlock;
             Vector3 centre = modelRoot.TransformPoint(0f, -25f, 0f);
             // Brightness runs from 0.4 to 1 and scales a purple; at 1 the colour is (0.9, 0.3, 1).
             // Origin lies within ±0.3 block on x and z and from −0.25 to 2.65 blocks up. Drift

@@ -133,7 +133,7 @@ namespace BribeZa.Visuals
 					// 1/.3 must match the far fade distance set above.
 					material.SetVector("_SoftParticleFadeParams",new Vector4(0,1/.3f,0,0));
 					// Distinct queues fix the draw order between the aura materials.
-					material.SetVector("_CameraFadeParams",Vector4.zero);material.EnableKeyword("_FADING_ON");material.renderQueue=3000+i;
+					material.SetVector("_CameraFadeParams",Vector4.zero);material.EnableKeyword("_FADING_ON");material.renderQueue=(int)RenderQueue.Transparent+i;
 				}
 			}catch(Exception exception){ReleaseAssets();Plugin.Instance.Warn("Could not load the Fortnite chest aura: "+exception.Message);}
 		}

@@ -457,7 +457,7 @@ internal sealed class FortniteChestModel : MonoBehaviour
             // These values put the Standard material in opaque mode.
             finish.SetFloat("_Mode", 0); finish.SetInt("_SrcBlend", (int)BlendMode.One);
             finish.SetInt("_DstBlend", (int)BlendMode.Zero); finish.SetInt("_ZWrite", 1);
-            finish.SetOverrideTag("RenderType", "Opaque"); finish.renderQueue = 2000;
+            finish.SetOverrideTag("RenderType", "Opaque"); finish.renderQueue = (int)RenderQueue.Geometry;
         }
         catch (Exception error) { Release(); Plugin.Instance.Warn("Could not load the Fortnite chest cooler model: " + error.Message); }
     }

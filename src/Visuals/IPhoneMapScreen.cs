@@ -391,7 +391,7 @@ internal sealed class IPhoneMapScreen : IDisposable
             Quad(x, y, x + 32f * scale, y + 44f * scale,
                  u, v, u + 1f / 16f, v - 1f / 6f, color, color);
             // The advance is half the cell width, so neighbouring glyph quads overlap.
-            x += 16f * scale;
+            x += CharWidth * scale;
         }
         GL.End();
     }

@@ -91,7 +91,7 @@ sealed class IPhoneMapView : MonoBehaviour
             {
                 // Created once and reused across toggles. Create() runs each time portrait is
                 // entered.
-                target ??= new(512, 934, 24, RenderTextureFormat.ARGB32, RenderTextureReadWrite.Linear)
+                target ??= new(IPhoneMapScreen.Width, IPhoneMapScreen.MapHeight, 24, RenderTextureFormat.ARGB32, RenderTextureReadWrite.Linear)
                     {name = "VBR Portrait Native Map", filterMode = FilterMode.Bilinear, wrapMode = TextureWrapMode.Clamp};
                 target.Create();
                 SourceCamera.targetTexture = target;

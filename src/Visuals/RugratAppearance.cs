@@ -265,7 +265,7 @@ internal sealed class RugratAppearance : MonoBehaviour
 
     private void Hurt()
     {
-        hurtUntil = Time.time + 0.5f;
+        hurtUntil = Time.time + MinecraftHurtFlash.Duration;
         UpdateHealthStage();
         // showing is only true after Bind succeeded, so rig exists here.
         if (showing) rig.SetHurt(true);

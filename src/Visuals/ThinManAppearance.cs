@@ -117,7 +117,7 @@ namespace BribeZa.Visuals
             strikeOpen = exerting ? 1f
                 : Mathf.MoveTowards(strikeOpen, 0f, 5f * Time.deltaTime);
             var opening = Mathf.Max(strikeOpen, Mathf.Clamp01(controller.tentacleLerp));
-            var lift = 5f * opening;
+            var lift = EndermanModel.HeadLift * opening;
             // At full opening parts[0] sits at y = 18 and parts[1] drops by 5.
             parts[0].localPosition = new Vector3(0f, 13f + lift, 0f);
             parts[1].localPosition = Vector3.down * lift;
@@ -132,7 +132,7 @@ namespace BribeZa.Visuals
         {
             // The flash lasts 0.5 s from the latest hit. It is shown here only while the model is
             // visible; LateUpdate picks it up otherwise.
-            hurtUntil = Time.time + 0.5f;
+            hurtUntil = Time.time + MinecraftHurtFlash.Duration;
             if (showing) ShowHurt(true);
         }
 

@@ -26,7 +26,7 @@ namespace BribeZa.Visuals
                 if (instruction.opcode == OpCodes.Ldstr && instruction.operand is string text)
                 {
                     if (text == "\n\n<color=#4d0000ff><b>")
-                        instruction.operand = text + "<link=\"VBR_TRUCK_SENDER\">";
+                        instruction.operand = text + "<link=\"" + RainbowTextTheme.TruckSenderLink + "\">";
                     else if (text == ":</b></color>\n")
                         instruction.operand = ":</link></b></color>\n";
                 }
