@@ -175,8 +175,7 @@ internal sealed class DarkFountainBeam : MonoBehaviour {
 
     private void UpdateMesh(Matrix4x4 beamToLocal, float length, float thickness, bool freeEnd) {
         var radius = .18f * thickness;
-        var color = .5f * thickness;
-        var halo = Mathf.Min(color, length * .45f);
+        var halo = Mathf.Min(.5f * thickness, length * .45f);
         var rim = Mathf.Min(length * .23f, 4f);
         // Example with length 10 and thickness 1: radius is 0.18, halo is 0.5, rim is 2.3 and
         // tailStart is 7.7. Halo is at most 0.45·length and tailStart is at least 0.77·length, so

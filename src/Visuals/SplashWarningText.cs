@@ -19,8 +19,7 @@ internal static class SplashWarningText
         TextMeshProUGUI body = stock.Find("Text 3")?.GetComponent<TextMeshProUGUI>();
         // All three labels must exist, or nothing is changed.
         if (!title || !subtitle || !body) return;
-        var copy = stock.gameObject.AddComponent<SplashWarningCopy>();
-        copy.Configure(title, subtitle, body);
+        stock.gameObject.AddComponent<SplashWarningCopy>().Configure(title, subtitle, body);
         RainbowTextTheme.BindHeading(title);
     }
 }
