@@ -27,7 +27,7 @@ public static partial class GameWorld
         camera.aspect = 1f;
         var update = cameraObject.AddComponent<CameraUpdate>();
         update.cams.Add(camera);
-        var quad = ValuableMesh("Map Quad", new Vector3(1f, 0f, 1f));
+        var quad = BoxMesh("Map Quad", new Vector3(1f, 0f, 1f));
         MapPart(player, "Overlay", quad, "Dirt Finder Map - Overlay");
         var scanlines = new GameObject("Scanlines").transform;
         scanlines.SetParent(player, false);
@@ -47,10 +47,10 @@ public static partial class GameWorld
         map.OverLayerParent = overLayer;
         map.PlayerGraphicTransform = graphic.transform;
         map.QuadMesh = quad;
-        map.FloorMaterial = ValuableMaterial("Dirt Finder Map - Floor", "Standard");
-        map.WallMaterial = ValuableMaterial("Dirt Finder Map - Wall", "Standard");
-        map.RoomVolumeMaterial = ValuableMaterial("Dirt Finder Map - Room Volume", "Standard");
-        map.RoomVolumeOutlineMaterial = ValuableMaterial("Dirt Finder Map - Room Volume Outline", "Standard");
+        map.FloorMaterial = NamedMaterial("Dirt Finder Map - Floor", "Standard");
+        map.WallMaterial = NamedMaterial("Dirt Finder Map - Wall", "Standard");
+        map.RoomVolumeMaterial = NamedMaterial("Dirt Finder Map - Room Volume", "Standard");
+        map.RoomVolumeOutlineMaterial = NamedMaterial("Dirt Finder Map - Room Volume Outline", "Standard");
         map.ValuableSprite = Sprite.Create(new Texture2D(8, 8), new Rect(0f, 0f, 8f, 8f), new Vector2(0.5f, 0.5f));
         map.ValuableSprite.name = "Map Valuable";
         player.gameObject.AddComponent<DirtFinderMapPlayer>();
@@ -66,7 +66,7 @@ public static partial class GameWorld
     }
 
     private static void MapPart(Transform parent, string name, Mesh mesh, string material) =>
-        VPart(parent, name, mesh, ValuableMaterial(material, "Standard"));
+        VPart(parent, name, mesh, NamedMaterial(material, "Standard"));
 
     public static PlayerAvatar SpawnLocalPlayer(Vector3 position)
     {
@@ -81,14 +81,14 @@ public static partial class GameWorld
             root.AddComponent<PlayerController>();
             avatar = root.AddComponent<PlayerAvatar>();
         }
-        var skin = ValuableMaterial("Player Avatar Body", "Standard");
+        var skin = NamedMaterial("Player Avatar Body", "Standard");
         if (!avatar.playerAvatarVisuals)
         {
             var visuals = new GameObject("Visuals");
             visuals.transform.SetParent(avatar.transform, false);
             foreach (var (name, type, x) in new[] { ("player_arm_R", SemiFunc.CosmeticType.ARM_RIGHT, 0.3f), ("player_arm_L", SemiFunc.CosmeticType.ARM_LEFT, -0.3f) })
             {
-                var arm = VPart(visuals.transform, name, ValuableMesh(name, new Vector3(0.4f, 0.1f, 0.1f)), skin);
+                var arm = VPart(visuals.transform, name, BoxMesh(name, new Vector3(0.4f, 0.1f, 0.1f)), skin);
                 arm.transform.localPosition = new Vector3(x, 1.2f, 0f);
                 arm.AddComponent<PlayerMaterial>().cosmeticType = type;
             }
@@ -111,7 +111,7 @@ public static partial class GameWorld
             var flashlight = new GameObject("Flashlight");
             flashlight.transform.SetParent(avatar.localCamera.transform, false);
             var light = flashlight.AddComponent<FlashlightController>();
-            var mesh = ValuableMesh("Flashlight", new Vector3(0.05f, 0.05f, 0.2f));
+            var mesh = BoxMesh("Flashlight", new Vector3(0.05f, 0.05f, 0.2f));
             light.mesh = VPart(flashlight.transform, "Mesh", mesh, skin).GetComponent<MeshRenderer>();
             light.meshShadows = VPart(flashlight.transform, "Mesh Shadows", mesh, skin).GetComponent<MeshRenderer>();
             light.spotlight = flashlight.AddComponent<Light>();
@@ -136,12 +136,12 @@ public static partial class GameWorld
         toolObject.transform.localPosition = new Vector3(0.2f, 1.2f, 0.4f);
         var visuals = new GameObject("Visuals").transform;
         visuals.SetParent(toolObject.transform, false);
-        var body = ValuableMaterial("Map Tool Body", "Standard");
-        var mainUnit = VPart(visuals, "main unit", ValuableMesh("main unit", new Vector3(0.16f, 0.03f, 0.12f)), body).GetComponent<MeshRenderer>();
-        var display = VPart(mainUnit.transform, "display", ValuableMesh("display", new Vector3(0.12f, 0.01f, 0.09f)), body).GetComponent<MeshRenderer>();
+        var body = NamedMaterial("Map Tool Body", "Standard");
+        var mainUnit = VPart(visuals, "main unit", BoxMesh("main unit", new Vector3(0.16f, 0.03f, 0.12f)), body).GetComponent<MeshRenderer>();
+        var display = VPart(mainUnit.transform, "display", BoxMesh("display", new Vector3(0.12f, 0.01f, 0.09f)), body).GetComponent<MeshRenderer>();
         display.transform.localPosition = new Vector3(0f, 0.03f, 0f);
-        var stick = VPart(visuals, "stick", ValuableMesh("stick", new Vector3(0.02f, 0.1f, 0.02f)), body).GetComponent<MeshRenderer>();
-        var led = VPart(visuals, "led", ValuableMesh("led", new Vector3(0.01f, 0.01f, 0.01f)), new Material(Shader.Find("Standard")) { name = "Map Tool LED" }).GetComponent<MeshRenderer>();
+        var stick = VPart(visuals, "stick", BoxMesh("stick", new Vector3(0.02f, 0.1f, 0.02f)), body).GetComponent<MeshRenderer>();
+        var led = VPart(visuals, "led", BoxMesh("led", new Vector3(0.01f, 0.01f, 0.01f)), new Material(Shader.Find("Standard")) { name = "Map Tool LED" }).GetComponent<MeshRenderer>();
         led.sharedMaterial.SetColor("_EmissionColor", Color.black);
         var spring = new GameObject("Display Spring").transform;
         spring.SetParent(visuals, false);
@@ -155,7 +155,7 @@ public static partial class GameWorld
         counter.AddComponent<DirtFinderCounter>().NumberText = number.AddComponent<TextMeshPro>();
         var shadows = new GameObject("Local Shadows").transform;
         shadows.SetParent(toolObject.transform, false);
-        VPart(shadows, "main unit_1x1", ValuableMesh("main unit", new Vector3(0.16f, 0.03f, 0.12f)), body).GetComponent<MeshRenderer>().shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.ShadowsOnly;
+        VPart(shadows, "main unit_1x1", BoxMesh("main unit", new Vector3(0.16f, 0.03f, 0.12f)), body).GetComponent<MeshRenderer>().shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.ShadowsOnly;
         var screen = new Material(Shader.Find("Standard")) { name = "Dirt Finder Map Display" };
         var feed = map.ActiveParent.transform.Find("Player/Dirt Finder Map Camera").GetComponent<Camera>().targetTexture;
         screen.mainTexture = feed;

@@ -6,7 +6,7 @@ public static partial class GameWorld
 {
     private static readonly Dictionary<string, GameObject> valuablePrefabs = new Dictionary<string, GameObject>();
     private static readonly Dictionary<string, PhysAudio> physAudioPresets = new Dictionary<string, PhysAudio>();
-    private static readonly Dictionary<string, Material> valuableMaterials = new Dictionary<string, Material>();
+    private static readonly Dictionary<string, Material> namedMaterials = new Dictionary<string, Material>();
 
     private static readonly (string Name, string Size, string Mesh, Vector3 Extent, string Audio)[] ValuableKinds =
     {
@@ -37,9 +37,9 @@ public static partial class GameWorld
     {
         if (valuablePrefabs.TryGetValue("Item Melee Sledge Hammer", out var prefab) && prefab) return prefab;
         prefab = AsPrefab(new GameObject("Item Melee Sledge Hammer"));
-        var finish = ValuableMaterial("Sledgehammer", "Fresnel Opaque");
-        VPart(prefab.transform, "Mesh Healthy", ValuableMesh("sledgehammer_healthy", new Vector3(0.2f, 1f, 0.1f)), finish);
-        VPart(prefab.transform, "Mesh Broken", ValuableMesh("sledgehammer_broken", new Vector3(0.2f, 1f, 0.1f)), finish).SetActive(false);
+        var finish = NamedMaterial("Sledgehammer", "Fresnel Opaque");
+        VPart(prefab.transform, "Mesh Healthy", BoxMesh("sledgehammer_healthy", new Vector3(0.2f, 1f, 0.1f)), finish);
+        VPart(prefab.transform, "Mesh Broken", BoxMesh("sledgehammer_broken", new Vector3(0.2f, 1f, 0.1f)), finish).SetActive(false);
         VCollider(prefab.transform, "Collider", new Vector3(0.2f, 1f, 0.1f));
         prefab.AddComponent<Rigidbody>();
         prefab.AddComponent<Photon.Pun.PhotonView>();
@@ -63,12 +63,12 @@ public static partial class GameWorld
         else if (prefabName == "Valuable Wizard Cauldron Box") BuildCauldronBox(prefab, obj, kind.Extent);
         else
         {
-            var mesh = VPart(obj, "Mesh", ValuableMesh(kind.Mesh, kind.Extent), ValuableMaterial(kind.Mesh + " Material", "Standard"));
+            var mesh = VPart(obj, "Mesh", BoxMesh(kind.Mesh, kind.Extent), NamedMaterial(kind.Mesh + " Material", "Standard"));
             if (prefabName == "Valuable Manor Painting")
             {
-                var canvas = ValuableMaterial("Painting_V_Furman", "Standard");
+                var canvas = NamedMaterial("Painting_V_Furman", "Standard");
                 canvas.SetTexture("_MainTex", VTexture("Painting_V_Furman"));
-                VPart(mesh.transform, "painting", ValuableMesh("painting", new Vector3(0.8f, 0.6f, 0.01f)), canvas);
+                VPart(mesh.transform, "painting", BoxMesh("painting", new Vector3(0.8f, 0.6f, 0.01f)), canvas);
             }
         }
         prefab.AddComponent<Rigidbody>();
@@ -87,11 +87,11 @@ public static partial class GameWorld
     {
         var mesh = new GameObject("Mesh").transform;
         mesh.SetParent(obj, false);
-        var skin = ValuableMaterial("Clown Material", "Standard");
-        VPart(mesh, "Body", ValuableMesh("Body", new Vector3(0.4f, 0.5f, 0.3f)), skin);
-        VPart(mesh, "Head", ValuableMesh("Head", new Vector3(0.3f, 0.3f, 0.3f)), skin).transform.localPosition = new Vector3(0f, 0.55f, 0f);
-        VPart(mesh, "Arms", ValuableMesh("Arms", new Vector3(0.6f, 0.1f, 0.1f)), skin).transform.localPosition = new Vector3(0f, 0.4f, 0f);
-        VPart(mesh, "Nose", ValuableMesh("Nose", new Vector3(0.05f, 0.05f, 0.05f)), ValuableMaterial("Clown Nose", "Standard")).transform.localPosition = new Vector3(0f, 0.55f, -0.17f);
+        var skin = NamedMaterial("Clown Material", "Standard");
+        VPart(mesh, "Body", BoxMesh("Body", new Vector3(0.4f, 0.5f, 0.3f)), skin);
+        VPart(mesh, "Head", BoxMesh("Head", new Vector3(0.3f, 0.3f, 0.3f)), skin).transform.localPosition = new Vector3(0f, 0.55f, 0f);
+        VPart(mesh, "Arms", BoxMesh("Arms", new Vector3(0.6f, 0.1f, 0.1f)), skin).transform.localPosition = new Vector3(0f, 0.4f, 0f);
+        VPart(mesh, "Nose", BoxMesh("Nose", new Vector3(0.05f, 0.05f, 0.05f)), NamedMaterial("Clown Nose", "Standard")).transform.localPosition = new Vector3(0f, 0.55f, -0.17f);
     }
 
     private static void AddClownTrap(GameObject prefab, Transform obj)
@@ -105,7 +105,7 @@ public static partial class GameWorld
 
     private static void BuildCauldronBox(GameObject prefab, Transform obj, Vector3 extent)
     {
-        var box = VPart(obj, "Mesh (Box)", ValuableMesh("Valuable Wizard Cauldron Box", extent), ValuableMaterial("Wizard Cauldron Box", "Standard"));
+        var box = VPart(obj, "Mesh (Box)", BoxMesh("Valuable Wizard Cauldron Box", extent), NamedMaterial("Wizard Cauldron Box", "Standard"));
         VCollider(box.transform, "Semi Box Collider", extent);
     }
 
@@ -140,18 +140,18 @@ public static partial class GameWorld
         return physAudioPresets[name] = preset;
     }
 
-    public static Material ValuableMaterial(string name, string shader)
+    public static Material NamedMaterial(string name, string shader)
     {
-        if (valuableMaterials.TryGetValue(name, out var material) && material) return material;
+        if (namedMaterials.TryGetValue(name, out var material) && material) return material;
         material = new Material(Shader.Find(shader)) { name = name };
         material.SetColor("_Color", Color.white);
         material.SetColor("_EmissionColor", Color.black);
-        return valuableMaterials[name] = material;
+        return namedMaterials[name] = material;
     }
 
     private static Texture2D VTexture(string name) => new Texture2D(4, 4) { name = name };
 
-    public static Mesh ValuableMesh(string name, Vector3 size)
+    public static Mesh BoxMesh(string name, Vector3 size)
     {
         var v = new Vector3[8];
         for (int i = 0; i < 8; i++) v[i] = new Vector3(((i & 1) - 0.5f) * size.x, ((i >> 1) & 1) * size.y, (((i >> 2) & 1) - 0.5f) * size.z);
