@@ -3,8 +3,8 @@
 # Run once; its output is committed. Needs oggenc and lame (apt-get install vorbis-tools lame).
 import hashlib, json, os, struct, subprocess, zipfile, zlib
 
-A = os.path.dirname(os.path.abspath(__file__))
-MC = os.path.join(A, "..", "stubs", "minecraft")
+ASSETS = os.path.dirname(os.path.abspath(__file__))
+MC = os.path.join(ASSETS, "..", "stubs", "minecraft")
 
 def put(path, data):
     os.makedirs(os.path.dirname(path), exist_ok=True)
@@ -49,7 +49,7 @@ def mp3(seconds):
                            "-b", "64", "-t", "-", "-"], input=silence(seconds), capture_output=True, check=True).stdout
 
 # --- mod folder ---
-put(f"{A}/theme.json", json.dumps({"Main": "#0DD92E", "Light": "#33E659", "Dark": "#057314", "Outline": "#00400D",
+put(f"{ASSETS}/theme.json", json.dumps({"Main": "#0DD92E", "Light": "#33E659", "Dark": "#057314", "Outline": "#00400D",
                                    "Selection": "#A040FF"}, indent=2) + "\n")
 rules = [("menu hover", ["hover.ogg"], None, None), ("menu tick", ["tick.ogg"], None, 0.8),
          ("extraction point number field in", ["number_in_a.ogg", "number_in_b.ogg"], None, None),
@@ -58,12 +58,12 @@ rules = [("menu hover", ["hover.ogg"], None, None), ("menu tick", ["tick.ogg"], 
          ("vbr explosive mine blast", ["mine_blast.ogg"], None, None),
          ("vbr explosive mine blast global", ["mine_blast_global.ogg"], None, None),
          ("main menu music", ["menu_music.ogg"], "music", None)]
-put(f"{A}/sound-map.json", json.dumps({"Rules": [dict({"Clip": c, "Files": f}, **({"Category": k} if k else {}),
+put(f"{ASSETS}/sound-map.json", json.dumps({"Rules": [dict({"Clip": c, "Files": f}, **({"Category": k} if k else {}),
                                                       **({"Pitch": p} if p else {})) for c, f, k, p in rules]}, indent=2) + "\n")
 for name in ["multhit1.ogg"] + [f for _, fs, _, _ in rules for f in fs]:
-    put(f"{A}/sounds/{name}", ogg(0.5 if name == "menu_music.ogg" else 0.25, name))
-put(f"{A}/music/developer_room.mp3", mp3(0.5))
-put(f"{A}/models/fortnite-chest/ambient.wav", wav(0.25))
+    put(f"{ASSETS}/sounds/{name}", ogg(0.5 if name == "menu_music.ogg" else 0.25, name))
+put(f"{ASSETS}/music/developer_room.mp3", mp3(0.5))
+put(f"{ASSETS}/models/fortnite-chest/ambient.wav", wav(0.25))
 
 GREY, NORMAL, MS, BLACK, CLEAR = (128, 128, 128, 255), (128, 128, 255, 255), (0, 0, 0, 128), (0, 0, 0, 255), (0, 0, 0, 0)
 textures = {"textures": {"new_logo": GREY, "semiwork_splash": GREY, "manor_painting": GREY, "halloween_petardmoon": GREY,
@@ -80,19 +80,19 @@ textures = {"textures": {"new_logo": GREY, "semiwork_splash": GREY, "manor_paint
             "models/iphone-map": {"base": GREY, "normal": NORMAL, "metallic-smoothness": MS}}
 for folder, files in textures.items():
     for name, colour in files.items():
-        put(f"{A}/{folder}/{name}.png", png(8, 8, colour))
-put(f"{A}/models/iphone-map/screen-overlay.png", png(512, 1112, CLEAR))  # IPhoneMapScreen: exactly 512x1112
-put(f"{A}/models/iphone-map/screen-font.png", png(512, 264, CLEAR))      # exactly 512x264 (16x6 cells of 32x44)
+        put(f"{ASSETS}/{folder}/{name}.png", png(8, 8, colour))
+put(f"{ASSETS}/models/iphone-map/screen-overlay.png", png(512, 1112, CLEAR))  # IPhoneMapScreen: exactly 512x1112
+put(f"{ASSETS}/models/iphone-map/screen-font.png", png(512, 264, CLEAR))      # exactly 512x264 (16x6 cells of 32x44)
 
-put(f"{A}/models/cashout/terminal.mesh", mesh(b"VBR1", *cube(), ifmt="H"))  # 12 + 32V + 2I
+put(f"{ASSETS}/models/cashout/terminal.mesh", mesh(b"VBR1", *cube(), ifmt="H"))  # 12 + 32V + 2I
 for path in ["arctic-laptop/laptop", "arctic-computer/computer", "arctic-phone/phone", "fortnite-chest/chest",
              "manor-clown/head", "manor-clown/collar", "sledge-hammer/hammer", "wizard-cauldron-box/block"]:
-    put(f"{A}/models/{path}.mesh", mesh(b"VBR2", *cube()))  # 12 + 32V + 4I
-put(f"{A}/models/iphone-map/body.mesh", mesh(b"VBR2", *cube(.06, .13, .008)))
-put(f"{A}/models/iphone-map/screen.mesh", mesh(b"VBR2", *cube(.055, .12, .001)))
+    put(f"{ASSETS}/models/{path}.mesh", mesh(b"VBR2", *cube()))  # 12 + 32V + 4I
+put(f"{ASSETS}/models/iphone-map/body.mesh", mesh(b"VBR2", *cube(.06, .13, .008)))
+put(f"{ASSETS}/models/iphone-map/screen.mesh", mesh(b"VBR2", *cube(.055, .12, .001)))
 quad = [(-.5, 0, -.3, 0, 0, 0, 0), (-.5, .4, -.3, 0, 1, 0, 1), (.5, .4, -.3, 1, 1, 1, 1), (.5, 0, -.3, 1, 0, 1, 0)]
 for name in ["smoke", "corona", "glow", "sprites"]:  # VFX1 vertex = (px,py,pz,u,v,d0,d1); 12 + 28V + 4I
-    put(f"{A}/models/fortnite-chest/effects/{name}.fxmesh", mesh(b"VFX1", quad, [0, 1, 2, 0, 2, 3], vfmt="7f"))
+    put(f"{ASSETS}/models/fortnite-chest/effects/{name}.fxmesh", mesh(b"VFX1", quad, [0, 1, 2, 0, 2, 3], vfmt="7f"))
 
 # --- stand-in .minecraft (XDG_CONFIG_HOME/.minecraft on Linux) ---
 entries = {}
