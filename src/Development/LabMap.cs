@@ -254,9 +254,9 @@ namespace BribeZa.Development
             if(!shader)throw new InvalidOperationException("No opaque developer-room shader is available.");
             // Render queue 2000 plus the blend and ZWrite settings below force opaque drawing on
             // whichever shader was found.
-            var m=new Material(shader){color=color,renderQueue=2000}; m.SetOverrideTag("RenderType","Opaque");
-            if(m.HasProperty("_Mode"))m.SetFloat("_Mode",0); if(m.HasProperty("_SrcBlend"))m.SetInt("_SrcBlend",1);
-            if(m.HasProperty("_DstBlend"))m.SetInt("_DstBlend",0); if(m.HasProperty("_ZWrite"))m.SetInt("_ZWrite",1);
+            var m=new Material(shader){color=color,renderQueue=(int)UnityEngine.Rendering.RenderQueue.Geometry}; m.SetOverrideTag("RenderType","Opaque");
+            if(m.HasProperty("_Mode"))m.SetFloat("_Mode",0); if(m.HasProperty("_SrcBlend"))m.SetInt("_SrcBlend",(int)UnityEngine.Rendering.BlendMode.One);
+            if(m.HasProperty("_DstBlend"))m.SetInt("_DstBlend",(int)UnityEngine.Rendering.BlendMode.Zero); if(m.HasProperty("_ZWrite"))m.SetInt("_ZWrite",1);
             // Runtime materials are tracked so OnDestroy can free them.
             materials.Add(m); return m;
         }

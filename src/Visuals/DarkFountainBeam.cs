@@ -142,7 +142,7 @@ internal sealed class DarkFountainBeam : MonoBehaviour {
     internal static Material CreateGlowMaterial(Shader shader, string name, Color emission) {
         // Black albedo, full metal and zero gloss with reflections off leave emission as the only
         // colour.
-        var glow = new Material(shader) { name = name, color = Color.black, renderQueue = 2000 };
+        var glow = new Material(shader) { name = name, color = Color.black, renderQueue = (int)RenderQueue.Geometry };
         glow.SetFloat("_Metallic", 1f); glow.SetFloat("_Glossiness", 0f);
         emission.a = 1f; glow.SetColor("_EmissionColor", emission);
         glow.EnableKeyword("_EMISSION"); glow.EnableKeyword("_SPECULARHIGHLIGHTS_OFF");

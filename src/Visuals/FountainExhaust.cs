@@ -63,7 +63,7 @@ namespace BribeZa.Visuals
             material.DisableKeyword("_ALPHATEST_ON"); material.DisableKeyword("_ALPHAPREMULTIPLY_ON");
             material.DisableKeyword("_ALPHAMODULATE_ON"); material.DisableKeyword("_COLOROVERLAY_ON");
             material.DisableKeyword("_COLORCOLOR_ON"); material.DisableKeyword("_COLORADDSUBDIFF_ON"); material.EnableKeyword("_ALPHABLEND_ON");
-            material.renderQueue = 3000;
+            material.renderQueue = (int)UnityEngine.Rendering.RenderQueue.Transparent;
             // Near-black tint that multiplies the smoke texture.
             material.SetColor("_Color", new Color(0.015f, 0.015f, 0.015f, 1f));
             if (original.mainTexture) material.mainTexture = RainbowEmissionTextures.DenseExhaust(original.mainTexture);
