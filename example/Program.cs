@@ -27,6 +27,7 @@ public static class GameHost
         string appData = Path.Combine(root, "appdata");
         Directory.CreateDirectory(appData);
         string minecraft = Path.Combine(appData, ".minecraft");
+        if (new FileInfo(minecraft).LinkTarget != null) { File.Delete(minecraft); }
         if (!Directory.Exists(minecraft)) { Directory.CreateSymbolicLink(minecraft, Path.Combine(RepositoryRoot, "stubs", "minecraft")); }
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", appData);
         Paths.SetRoot(root, "REPO.exe");
