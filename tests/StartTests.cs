@@ -41,7 +41,7 @@ public class StartTests
     }
 
     [Fact]
-    public void TheStartSkipsAMalformedLineEmptiesThePluginFolderAndClicksIntoTheLab()
+    public void TheStartSkipsAMalformedLineEmptiesThePluginFolderRelinksMinecraftAndClicksIntoTheLab()
     {
         string dir = Directory.CreateTempSubdirectory("bribeza-start").FullName;
         try
@@ -52,10 +52,14 @@ public class StartTests
             Directory.CreateDirectory(Path.GetDirectoryName(config));
             File.WriteAllText(stale, "");
             File.WriteAllText(config, "[Features]\nthis line has no value\nLogo = false\n");
+            string minecraft = Path.Combine(dir, "bribeza-game", "appdata", ".minecraft");
+            Directory.CreateDirectory(Path.GetDirectoryName(minecraft));
+            Directory.CreateSymbolicLink(minecraft, Path.Combine(dir, "gone-checkout", "stubs", "minecraft"));
             string output = Game.RunExample(dir, "--frames", "300", "--click", "DEVELOPER ROOM [F10]@60", "--click", "ENTER DEVELOPER ROOM@90");
             Assert.Contains("Malformed line 2 in " + Plugin.Id + ".cfg: \"this line has no value\"; skipped", output);
             Assert.Contains("LAB READY: Room ready.", output);
             Assert.False(File.Exists(stale));
+            Assert.Equal(Path.Combine(GameHost.RepositoryRoot, "stubs", "minecraft"), new FileInfo(minecraft).LinkTarget);
             Assert.Contains("Logo = false", File.ReadAllLines(config));
         }
         finally { Directory.Delete(dir, true); }
